@@ -1,0 +1,6 @@
+namespace GalvoVio.Source
+{
+    public partial class MainWindow
+    {
+    }
+}
