@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using USBHid;
-using USBHid.TrackSerialNumbers;
+using static USBHid.TrackSerialNumbers;
 
 namespace CommonNamespace
 {   

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Threading;
 using CommonNamespace;
-using PiterflowDriverLib;
 
 
 namespace Communications
@@ -16,7 +15,7 @@ namespace Communications
         /// <summary>
         /// COM-порт
         /// </summary>
-        private CommPortClass _commPort = null;
+        private CommPortClassDotNet _commPort = null;
 
         /// <summary>
         /// Сокет
@@ -75,7 +74,7 @@ namespace Communications
             // sink. The logger may be null, and every use below checks for that.
             _logger = logger;
             _params = new CommunicationParams();
-            _commPort = new CommPortClass();
+            _commPort = new CommPortClassDotNet();
             _commPort.SetLogger(_logger);
             _socket = new SocketClass();
             _socket.SetLogger(_logger);

@@ -26,7 +26,7 @@ namespace Communications
         private string _strLastError;			// Сообщение об ошибке
         private string _lastCommand;			// Последняя отосланная команда        
         private ILogger _logger;				// Логгер
-        private CommPortClass _commPortClass;
+        private CommPortClassDotNet _commPortClass;
 
         /// <summary>
         /// Скрипт начальной инициализации модема.
@@ -88,7 +88,7 @@ namespace Communications
             _logger = logger;
         }
 
-        internal void SetCommPortClass(CommPortClass com)
+        internal void SetCommPortClass(CommPortClassDotNet com)
         {
             _commPortClass = com;
         }

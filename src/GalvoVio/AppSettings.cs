@@ -396,6 +396,34 @@ namespace GalvoVio {
     }
 
     /// <summary>
+    /// Device polling: ReadoutTout is the period of the readout cycle and of the graph timer in
+    /// milliseconds; HistoryDepth is the number of samples kept for the graphs.
+    /// </summary>
+    public class AppSettings_Common {
+        private int _readoutTout;
+        private int _historyDepth;
+        public int ReadoutTout { get { return _readoutTout; } set { _readoutTout = value; } }
+        public int HistoryDepth { get { return _historyDepth; } set { _historyDepth = value; } }
+        public AppSettings_Common() {
+            // default values
+            _readoutTout = 1000;
+            _historyDepth = 1000;
+        }
+        public void CopyFrom(AppSettings_Common src) {
+            _readoutTout = src._readoutTout;
+            _historyDepth = src._historyDepth;
+        }
+        public bool Equals(AppSettings_Common cmp) {
+            int diff = 0;
+            if (_readoutTout != cmp._readoutTout) diff++;
+            if (_historyDepth != cmp._historyDepth) diff++;
+            return diff == 0;
+        }
+    }
+
+    /* --------------------------------------------------------------------------------*/
+
+    /// <summary>
     /// Root of the settings tree: Save writes this object and Load returns one. All seven groups
     /// are created in the constructor, and CopyFrom and Equals dereference each, so none may be set
     /// to null.

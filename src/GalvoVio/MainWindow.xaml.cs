@@ -136,7 +136,7 @@ namespace GalvoVio {
             _rawDataAnalyser = new RawDataAnalyser.RawDataAnalyser(_workFolder);
             _rawDataAnalyser._callOnTick = this.OnRowDataTick;
 
-            _loggerList = new PiterflowDevice_LoggerList();
+            _loggerList = new BrilatoDevice_LoggerList();
             _windowsCreated = new List<Window>();
             _greenLamp = new BitmapImage( new Uri("Resources/Pics/green_lamp.ico", UriKind.Relative) );
             _whiteLamp = new BitmapImage( new Uri("Resources/Pics/white_lamp.ico", UriKind.Relative) );
@@ -178,8 +178,8 @@ namespace GalvoVio {
             }
 
 
-            _lastData = new PiterflowDevice_HistoryParams_DataPoint( PiterflowDevice_CustomParamsProvider.Get().CustomParams );
-            _dataArray = new PiterflowDevice_HistoryParams_DataPointArray(PiterflowDevice_CustomParamsProvider.Get().CustomParams);
+            _lastData = new BrilatoDevice_HistoryParams_DataPoint( BrilatoDevice_CustomParamsProvider.Get().CustomParams );
+            _dataArray = new BrilatoDevice_HistoryParams_DataPointArray(BrilatoDevice_CustomParamsProvider.Get().CustomParams);
             // The array is sized for its largest consumer. With AverageSamplesCnt 100,
             // HistoryDepth 500 and PointsOnGraph 300 it gets 500 slots. ShowAppSettings repeats
             // this after settings change.
@@ -197,14 +197,14 @@ namespace GalvoVio {
             // MainTimerNotifier and ClearDataNotifier.
             _wndCommon = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.Common );
             this.ConnectionStatusNotifier += _wndCommon.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndCommon.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndCommon.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndCommon.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndCommon.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndCommon);
 
             _wndCommonMeasurement = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.CommonMeasurement );
             this.ConnectionStatusNotifier += _wndCommonMeasurement.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndCommonMeasurement.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndCommonMeasurement.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndCommonMeasurement.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndCommonMeasurement.OnAppSettingsChangedHandler;
             this.MainTimerNotifier += _wndCommonMeasurement.OnMainTimer;
@@ -213,35 +213,35 @@ namespace GalvoVio {
 
             _wndCommonStatus = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.CommonStatus);
             this.ConnectionStatusNotifier += _wndCommonStatus.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndCommonStatus.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndCommonStatus.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndCommonStatus.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndCommonStatus.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndCommonStatus);
 
             _wndUserCfg = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.UserConfig );
             this.ConnectionStatusNotifier += _wndUserCfg.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndUserCfg.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndUserCfg.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndUserCfg.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndUserCfg.OnAppSettingsChangedHandler;
             _windowsCreated.Add( _wndUserCfg );
 
             _wndServiceCfg = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.ServiceConfig );
             this.ConnectionStatusNotifier += _wndServiceCfg.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndServiceCfg.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndServiceCfg.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndServiceCfg.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndServiceCfg.OnAppSettingsChangedHandler;
             _windowsCreated.Add( _wndServiceCfg );
 
             _wndServiceCfgAdvanced = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.ServiceConfigAdvanced );
             this.ConnectionStatusNotifier += _wndServiceCfgAdvanced.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndServiceCfgAdvanced.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndServiceCfgAdvanced.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndServiceCfgAdvanced.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndServiceCfgAdvanced.OnAppSettingsChangedHandler;
             _windowsCreated.Add( _wndServiceCfgAdvanced );
 
             _wndServiceCfgCalibration = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.ServiceConfigCalibration );
             this.ConnectionStatusNotifier += _wndServiceCfgCalibration.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndServiceCfgCalibration.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndServiceCfgCalibration.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndServiceCfgCalibration.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndServiceCfgCalibration.OnAppSettingsChangedHandler;
             this.MainTimerNotifier += _wndServiceCfgCalibration.OnMainTimer;
@@ -250,14 +250,14 @@ namespace GalvoVio {
 
             _wndServiceCfgTests = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.ServiceConfigTests );
             this.ConnectionStatusNotifier += _wndServiceCfgTests.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndServiceCfgTests.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndServiceCfgTests.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndServiceCfgTests.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndServiceCfgTests.OnAppSettingsChangedHandler;
             _windowsCreated.Add( _wndServiceCfgTests );
 
             _wndParametersLeft = new WindowCategoriesCommon(this, WindowCategoriesCommon.tWindowType.ParametersLeft);
             this.ConnectionStatusNotifier += _wndParametersLeft.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndParametersLeft.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndParametersLeft.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndParametersLeft.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndParametersLeft.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndParametersLeft);
@@ -266,28 +266,28 @@ namespace GalvoVio {
             // OnUpdateWriteParameters does nothing when no one is subscribed.
             _wndGroupWrite = new WindowGroupWrite(this);
             this.ConnectionStatusNotifier += _wndGroupWrite.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndGroupWrite.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndGroupWrite.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndGroupWrite.OnWritingChangedHandler;
             this.WritingCompletedNotifier += _wndGroupWrite.OnWritingCompletedNotifier;
             _windowsCreated.Add(_wndGroupWrite);
 
             _wndDebugParameters = new WindowCategoriesDebugParams(this);
             this.ConnectionStatusNotifier += _wndDebugParameters.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndDebugParameters.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndDebugParameters.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndDebugParameters.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndDebugParameters.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndDebugParameters);
             
             _wndRawData = new WindowCategoriesRawData(this);
             this.ConnectionStatusNotifier += _wndRawData.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndRawData.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndRawData.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndRawData.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndRawData.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndRawData);
             
             _wndExtraRawData = new WindowCategoriesExtraRawData(this);
             this.ConnectionStatusNotifier += _wndExtraRawData.OnConnectionsStatusChangedHandler;
-            this.UpdatePiterflowParametersNotifier += _wndExtraRawData.OnUpdatePiterflowParametersHandler;
+            this.UpdatePiterflowParametersNotifier += _wndExtraRawData.OnUpdateBrilatoParametersHandler;
             this.WritingNotifier += _wndExtraRawData.OnWritingChangedHandler;
             this.AppSettingsChangedNotifier += _wndExtraRawData.OnAppSettingsChangedHandler;
             _windowsCreated.Add(_wndExtraRawData);
@@ -383,12 +383,12 @@ namespace GalvoVio {
             get { return _main; }
         }
 
-        internal PiterflowDevice_LoggerList LoggerList {
+        internal BrilatoDevice_LoggerList LoggerList {
             get { return _loggerList; }
         }
         #endregion
         private Main _main;
-        private PiterflowDevice_LoggerList _loggerList;
+        private BrilatoDevice_LoggerList _loggerList;
         private bool _enableCustomParams;
 
         private RawDataAnalyser.RawDataAnalyser _rawDataAnalyser;
@@ -508,11 +508,11 @@ namespace GalvoVio {
 
             // A generation above zero enables the command outright. Otherwise only device types
             // 5889 and 5902 with SoftwareVersionInt of at least 924 qualify, and 5889 also needs
-            // IsPiterflowPRO. A 5889 at version 930 without PRO stays disabled.
+            // IsBrilatoPRO. A 5889 at version 930 without PRO stays disabled.
             if (_interParameters != null && _interParameters.ConnectionStatus == ILoggerDescription.ConnectionStatus.paired && !_interParameters.WritingActive)
             {
-                PiterflowDevice device = _main.MainManager.PiterflowDevice;
-                PiterflowDevice_Version.tGeneration generation = device.Data.Version.GetGeneration();
+                BrilatoDevice device = _main.MainManager.BrilatoDevice;
+                BrilatoDevice_Version.tGeneration generation = device.Data.Version.GetGeneration();
                 if (generation > 0)
                 {
                     e.CanExecute = true;
@@ -537,7 +537,7 @@ namespace GalvoVio {
                         return;
                     }
 
-                    if (device.Data.Version.DeviceType == 5889 && device.Data.IsPiterflowPRO())
+                    if (device.Data.Version.DeviceType == 5889 && device.Data.IsBrilatoPRO())
                     {
                         e.CanExecute = true;
                     }
@@ -564,7 +564,7 @@ namespace GalvoVio {
 
             if (_interParameters != null && _interParameters.ConnectionStatus == ILoggerDescription.ConnectionStatus.paired && !_interParameters.WritingActive)
             {
-                if (_interParameters.MainManager.PiterflowDevice.Data.Version.GetGeneration() > 0)
+                if (_interParameters.MainManager.BrilatoDevice.Data.Version.GetGeneration() > 0)
                 {
                     an = true;
                 }
@@ -581,8 +581,8 @@ namespace GalvoVio {
             bool an = false;
             // Also needs a generation above zero and a battery device.
             if ( _interParameters != null && (_interParameters.ConnectionStatus == ILoggerDescription.ConnectionStatus.paired) && !_interParameters.WritingActive ) {
-                if ( _interParameters.MainManager.PiterflowDevice.Data.Version.GetGeneration() > 0 ) {
-                    an = _interParameters.MainManager.PiterflowDevice.IsBatteryDevice();
+                if ( _interParameters.MainManager.BrilatoDevice.Data.Version.GetGeneration() > 0 ) {
+                    an = _interParameters.MainManager.BrilatoDevice.IsBatteryDevice();
                 }
             }
             e.CanExecute = an;
@@ -1251,6 +1251,7 @@ namespace GalvoVio {
                         // non-zero.
                         if ( _connectionCnt != _interParameters.MainManager.ConnectionCnt ) {
                             _connectionCnt = _interParameters.MainManager.ConnectionCnt;
+                            _findElectronicKeyTechnologicalFlowmeterChecked = false;
                             ClearData();
                         }
 
@@ -1320,7 +1321,7 @@ namespace GalvoVio {
         }
 
         private delegate void OnUpdatePiterflowParametersDelegate();
-        internal void OnUpdatePiterflowParameters() {
+        internal void OnUpdateBrilatoParameters() {
             try {
                 if ( _isclosed != true ) {
                     if ( this.Dispatcher.CheckAccess() ) {
@@ -1336,7 +1337,7 @@ namespace GalvoVio {
                         }
                         this.AddToLog( false );
                     } else if ( this.IsInitialized && _isclosed != true ) {
-                        this.Dispatcher.Invoke( new OnUpdatePiterflowParametersDelegate( OnUpdatePiterflowParameters ) );
+                        this.Dispatcher.Invoke( new OnUpdatePiterflowParametersDelegate( OnUpdateBrilatoParameters ) );
                     }
                 }
             } catch( Exception exc ) {
@@ -1344,8 +1345,8 @@ namespace GalvoVio {
             }
         }
 
-        private delegate void OnUpdateWriteParametersDelegate( List<PiterflowDevice.PiterflowDevice_WriteData> paramsLeft, Window caller, object Context );
-        internal void OnUpdateWriteParameters( List<PiterflowDevice.PiterflowDevice_WriteData> paramsLeft, Window caller, object Context ) {
+        private delegate void OnUpdateWriteParametersDelegate( List<BrilatoDevice.BrilatoDevice_WriteData> paramsLeft, Window caller, object Context );
+        internal void OnUpdateWriteParameters( List<BrilatoDevice.BrilatoDevice_WriteData> paramsLeft, Window caller, object Context ) {
             try {
                 if ( _isclosed != true ) {
                     if ( this.Dispatcher.CheckAccess() ) {
@@ -1653,6 +1654,20 @@ namespace GalvoVio {
         }
         private delegate bool FindElectronicKeyDelegate( bool findTech );
 
+        // Result of FindElectronicKey(true), kept until the next connection.
+        private volatile bool _findElectronicKeyTechnologicalFlowmeterChecked = false;
+        private volatile bool _findElectronicKeyTechnologicalFlowmeterAnswer = false;
+        internal bool FindElectronicKeyTechnologicalFlowmeterChecked {
+            get { return _findElectronicKeyTechnologicalFlowmeterChecked; }
+        }
+        internal bool FindElectronicKeyTechnologicalFlowmeterAnswer {
+            get { return _findElectronicKeyTechnologicalFlowmeterAnswer; }
+        }
+        internal void FindElectronicKeyTechnologicalFlowmeter() {
+            _findElectronicKeyTechnologicalFlowmeterAnswer = FindElectronicKey( true );
+            _findElectronicKeyTechnologicalFlowmeterChecked = true;
+        }
+
         internal bool CryptOnElectronicKey( byte[] array, int length, ushort devtype, uint serial, StringByReference strerror ) {
             try {
                 if ( _isclosed != true ) {
@@ -1782,7 +1797,7 @@ namespace GalvoVio {
         private void ShowLoggerListSettings() {
             try {
                 WindowLoggerList wnd = new WindowLoggerList();
-                PiterflowDevice_LoggerList l = new PiterflowDevice_LoggerList();
+                BrilatoDevice_LoggerList l = new BrilatoDevice_LoggerList();
 
                 wnd.Owner = this;
                 wnd.Items = this._loggerList.Items;
@@ -1870,15 +1885,15 @@ namespace GalvoVio {
             _timerUpdateCurrent.Start();
         }
 
-        private PiterflowDevice_HistoryParams_DataPointArray _dataArray;
-        public PiterflowDevice_HistoryParams_DataPointArray DataArray {
+        private BrilatoDevice_HistoryParams_DataPointArray _dataArray;
+        public BrilatoDevice_HistoryParams_DataPointArray DataArray {
             get {
                 return _dataArray;
             }
         }
 
-        private PiterflowDevice_HistoryParams_DataPoint _lastData;
-        public PiterflowDevice_HistoryParams_DataPoint LastData {
+        private BrilatoDevice_HistoryParams_DataPoint _lastData;
+        public BrilatoDevice_HistoryParams_DataPoint LastData {
             get {
                 return _lastData;
             }
@@ -1928,13 +1943,13 @@ namespace GalvoVio {
             }
         }
 
-        private PiterflowDevice_HistoryParams_DataPoint GetData(PiterflowDevice_HistoryParams_DataPoint d) {
+        private BrilatoDevice_HistoryParams_DataPoint GetData(BrilatoDevice_HistoryParams_DataPoint d) {
             int i = 0;
             bool valid = false;
 
-            PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
+            BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
             Frequencymeter.FrequencymeterEx freqMeter = _interParameters.MainManager.Frequencymeter;
-            PiterflowDevice_HistoryParams_Regular devParams = new PiterflowDevice_HistoryParams_Regular();
+            BrilatoDevice_HistoryParams_Regular devParams = new BrilatoDevice_HistoryParams_Regular();
 
             // Device values need both pairing and a parameter update since the last status change.
             // Otherwise the point is flagged NotValid and those values are NaN.
@@ -1945,36 +1960,36 @@ namespace GalvoVio {
                 // The loop index is cast to tDataSource, so KnownParams must be ordered like that
                 // enum. Etalon1 to Etalon4 depend only on their own IsDataValid, not on the device
                 // connection, and need at least four frequency meter channels.
-                switch( (PiterflowDevice_HistoryParams_Regular.tDataSource)i ) {
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.None: {
+                switch( (BrilatoDevice_HistoryParams_Regular.tDataSource)i ) {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.None: {
                             d.KnownParams[i].Value = float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.Discharge: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.Discharge: {
                             d.KnownParams[i].Value = valid ? (float)device.GetDischarge() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.ADC: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.ADC: {
                             d.KnownParams[i].Value = valid ? (float)device.GetAdcCode() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.InductorCurrent: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.InductorCurrent: {
                             d.KnownParams[i].Value = valid ? (float)device.GetInductorCurrent() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon1: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon1: {
                             d.KnownParams[i].Value = freqMeter.Channels[0].IsDataValid() ? (float)freqMeter.Channels[0].GetFlow() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon2: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon2: {
                             d.KnownParams[i].Value = freqMeter.Channels[1].IsDataValid() ? (float)freqMeter.Channels[1].GetFlow() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon3: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon3: {
                             d.KnownParams[i].Value = freqMeter.Channels[2].IsDataValid() ? (float)freqMeter.Channels[2].GetFlow() : float.NaN;
                             break;
                         }
-                    case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon4: {
+                    case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon4: {
                             d.KnownParams[i].Value = freqMeter.Channels[3].IsDataValid() ? (float)freqMeter.Channels[3].GetFlow() : float.NaN;
                             break;
                         }
@@ -1997,33 +2012,33 @@ namespace GalvoVio {
         /// converted to float, which is exact only up to 2^24: a ULong of 16777217 becomes
         /// 16777216.
         /// </summary>
-        private float GetCustomDataValue( PiterflowDevice_HistoryParams_Regular descr ) {
+        private float GetCustomDataValue( BrilatoDevice_HistoryParams_Regular descr ) {
             float result = float.NaN;
 
-            PiterflowDevice device = _main.MainManager.PiterflowDevice;
+            BrilatoDevice device = _main.MainManager.BrilatoDevice;
             if ( descr.CustomParam != null ) {
                 switch( descr.CustomParam.Type ) {
-                    case PiterflowDevice_CustomParam.fValueType.Float: {
+                    case BrilatoDevice_CustomParam.fValueType.Float: {
                         result = (float)device.Data.GetFloat( descr.CustomParam.Addr );
                         break;
                     }
-                    case PiterflowDevice_CustomParam.fValueType.Double: {
+                    case BrilatoDevice_CustomParam.fValueType.Double: {
                         result = (float)device.Data.GetDouble( descr.CustomParam.Addr );
                         break;
                     }
-                    case PiterflowDevice_CustomParam.fValueType.ULong: {
+                    case BrilatoDevice_CustomParam.fValueType.ULong: {
                         result = (float)device.Data.GetUInt32( descr.CustomParam.Addr );
                         break;
                     }
-                    case PiterflowDevice_CustomParam.fValueType.SLong: {
+                    case BrilatoDevice_CustomParam.fValueType.SLong: {
                         result = (float)device.Data.GetSInt32( descr.CustomParam.Addr );
                         break;
                     }
-                    case PiterflowDevice_CustomParam.fValueType.UShort: {
+                    case BrilatoDevice_CustomParam.fValueType.UShort: {
                         result = (float)device.Data.GetUInt16( descr.CustomParam.Addr );
                         break;
                     }
-                    case PiterflowDevice_CustomParam.fValueType.SShort: {
+                    case BrilatoDevice_CustomParam.fValueType.SShort: {
                         result = (float)device.Data.GetSInt16( descr.CustomParam.Addr );
                         break;
                     }
@@ -2161,11 +2176,11 @@ namespace GalvoVio {
 
             switch( language ) {
                 case "en-US": {
-                        file = GalvoVio.Properties.Resources.PiterFlow_Configurator_tec_ru;
+                        file = GalvoVio.Properties.Resources.BrilaTo_Configurator_tec_ru;
                         break;
                     }
                 default: {
-                        file = GalvoVio.Properties.Resources.PiterFlow_Configurator_tec_ru;
+                        file = GalvoVio.Properties.Resources.BrilaTo_Configurator_tec_ru;
                         break;
                     }
             }
@@ -2269,8 +2284,8 @@ namespace GalvoVio {
                         path_arch += sufic;
                     }
 
-                    PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
-                    PiterflowDevice_DataSaver.Save( path_arch, device, _main.MainManager );
+                    BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
+                    BrilatoDevice_DataSaver.Save( path_arch, device, _main.MainManager );
                 }
             } catch( Exception exc ) {
                 MessageBox.Show( exc.Message, StringProvider.GetString( "MessageBoxes_Exception" ), MessageBoxButton.OK, MessageBoxImage.Exclamation );
@@ -2300,9 +2315,9 @@ namespace GalvoVio {
                 }
 
                 if ( dlg.ShowDialog().Value ) {
-                    PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
+                    BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
 
-                    PiterflowDevice_DataSaver ds = new PiterflowDevice_DataSaver();
+                    BrilatoDevice_DataSaver ds = new BrilatoDevice_DataSaver();
 
                     ds.Open(dlg.FileName, owner, _interParameters, device, _main.MainManager);
                 }
@@ -2440,9 +2455,9 @@ namespace GalvoVio {
             DateTime currTime = DateTime.Now;
             DateTime rtc;
 
-            PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
+            BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
             Frequencymeter.FrequencymeterEx freqMeter = _interParameters.MainManager.Frequencymeter;
-            PiterflowDevice_LoggerListSavedItem item;
+            BrilatoDevice_LoggerListSavedItem item;
             AppSettings appSettings = this.AppSettings;
             float data;
             bool v = false;
@@ -2524,73 +2539,73 @@ namespace GalvoVio {
                     try {
                         item = _loggerList.Chosen.Array[i];
                         switch( item.PublicType ) {
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.ErrorCodeOld: {
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.ErrorCodeOld: {
                                 xData = device.Data.GetUInt32( item.Addr );
-                                line += string.Format( "{0} [0x{1}]\t", PiterflowDevice_Diagnostics.GetStrObsoleteValue( xData ), xData.ToString( "X8" ) );
+                                line += string.Format( "{0} [0x{1}]\t", BrilatoDevice_Diagnostics.GetStrObsoleteValue( xData ), xData.ToString( "X8" ) );
                                 break;
                             }
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.HardwareStatus: {
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.HardwareStatus: {
                                 xData = device.Data.GetUInt32( item.Addr );
                                 if( v ) {
-                                    line += string.Format( "{0} [0x{1}]\t", PiterflowDevice_Diagnostics.GetStrHardwareStatus_T3( xData ), xData.ToString( "X8" ) );
+                                    line += string.Format( "{0} [0x{1}]\t", BrilatoDevice_Diagnostics.GetStrHardwareStatus_T3( xData ), xData.ToString( "X8" ) );
                                 } else {
                                     line += string.Format( "0x{0}\t", xData.ToString( "X8" ) );
                                 }
                                 break;
                             }
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.NamurMaskedValue:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsNamurNonMasked:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsNamurMasked:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOff:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskM:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskS:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskC:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskF:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF1:
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF2:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.NamurMaskedValue:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsNamurNonMasked:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsNamurMasked:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOff:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskM:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskS:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskC:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskF:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF1:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF2:
                                 {
                                     xData = device.Data.GetUInt32(item.Addr);
                                     line += string.Format("{0} [0x{1}]\t", v ?
-                                            PiterflowDevice_Diagnostics.GetStrNamurValue_T3(xData) :
-                                            PiterflowDevice_Diagnostics.GetStrNamurValue_SW(xData),
+                                            BrilatoDevice_Diagnostics.GetStrNamurValue_T3(xData) :
+                                            BrilatoDevice_Diagnostics.GetStrNamurValue_SW(xData),
                                         xData.ToString("X8"));
                                     break;
                                 }
-                            case PiterflowDevice_ParamsDescr.Param.tPublicType.T3ResetCauseWCH:
+                            case BrilatoDevice_ParamsDescr.Param.tPublicType.T3ResetCauseWCH:
                                 {
                                     xData = device.Data.GetUInt32(item.Addr);
-                                    line += string.Format("{0} [0x{1}]\t", PiterflowDevice_Diagnostics.GetStrResetCauseWCH_T3(xData), xData.ToString("X8"));
+                                    line += string.Format("{0} [0x{1}]\t", BrilatoDevice_Diagnostics.GetStrResetCauseWCH_T3(xData), xData.ToString("X8"));
                                     break;
                                 }
                             default: {
                                 switch( item.ValType ) {
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.UShort:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.UShort:
                                         line += string.Format( "{0}\t", device.Data.GetUInt16( item.Addr ) );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.SShort:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.SShort:
                                         line += string.Format( "{0}\t", device.Data.GetSInt16( item.Addr ) );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.ULong:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.ULong:
                                         line += string.Format( "{0}\t", device.Data.GetUInt32( item.Addr ) );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.SLong:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.SLong:
                                         line += string.Format( "{0}\t", device.Data.GetSInt32( item.Addr ) );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.Float:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.Float:
                                         line += string.Format( "{0}\t", device.Data.GetFloat( item.Addr ).ToString() );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.Double:
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.Double:
                                         line += string.Format( "{0}\t", device.Data.GetDouble( item.Addr ).ToString() );
                                         break;
-                                    case PiterflowDevice_LoggerListSavedItem.fValueType.Chararray: {
+                                    case BrilatoDevice_LoggerListSavedItem.fValueType.Chararray: {
                                         // Addr counts two-byte units, so the byte offset is Addr *
                                         // 2; Addr 100 starts at byte 200. A zero length is logged
                                         // as an error text in the column.
                                         if( item.ByteLength > 0 ) {
                                             switch( item.PublicType ) {
-                                                case PiterflowDevice_ParamsDescr.Param.tPublicType.RTCBcd:
-                                                case PiterflowDevice_ParamsDescr.Param.tPublicType.RTCBin: {
-                                                    rtc = ( item.PublicType == PiterflowDevice_ParamsDescr.Param.tPublicType.RTCBcd )
+                                                case BrilatoDevice_ParamsDescr.Param.tPublicType.RTCBcd:
+                                                case BrilatoDevice_ParamsDescr.Param.tPublicType.RTCBin: {
+                                                    rtc = ( item.PublicType == BrilatoDevice_ParamsDescr.Param.tPublicType.RTCBcd )
                                                     ? device.GetRTCBcd()
                                                     : device.GetRTCBin();
                                                     // MinValue from the RTC getters is logged as "---",
@@ -2604,9 +2619,9 @@ namespace GalvoVio {
                                                     }
                                                     break;
                                                 }
-                                                case PiterflowDevice_ParamsDescr.Param.tPublicType.VersionTextInfo:
-                                                case PiterflowDevice_ParamsDescr.Param.tPublicType.ManufactureNameText:
-                                                case PiterflowDevice_ParamsDescr.Param.tPublicType.ModelNameText: {
+                                                case BrilatoDevice_ParamsDescr.Param.tPublicType.VersionTextInfo:
+                                                case BrilatoDevice_ParamsDescr.Param.tPublicType.ManufactureNameText:
+                                                case BrilatoDevice_ParamsDescr.Param.tPublicType.ModelNameText: {
                                                     // The memory map is read under its Sync lock, so the
                                                     // bytes are not read while another holder of that
                                                     // lock changes them.
@@ -2783,20 +2798,20 @@ namespace GalvoVio {
 
             DateTime currTime = DateTime.Now;
 
-            PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
-            Piterflow.PiterflowDevice_RawAdc.PiterflowDevice_RawAdcValue decoded = new Piterflow.PiterflowDevice_RawAdc.PiterflowDevice_RawAdcValue();
+            BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
+            Brilato.BrilatoDevice_RawAdc.BrilatoDevice_RawAdcValue decoded = new Brilato.BrilatoDevice_RawAdc.BrilatoDevice_RawAdcValue();
             AppSettings appSettings = this.AppSettings;
 
             bool bSmpPeriodTest = false;
             for (i = 0; i < slongCnt; i++) {
                 if (bSmpPeriodTest) {
-                    str += string.Format("{0}\r\n", _interParameters.MainManager.PiterflowDevice.Data.GetSInt32((ushort)(addr + (2 * i))));
+                    str += string.Format("{0}\r\n", _interParameters.MainManager.BrilatoDevice.Data.GetSInt32((ushort)(addr + (2 * i))));
                 } else {
                     // Addresses step by 2 because each 32-bit value spans two 16-bit units: addr
                     // 40 with slongCnt 3 reads 40, 42 and 44. Each decoded sample goes to the
                     // analyser and to the extra raw data window. It is logged as one
                     // "AdcValue<TAB>Phase" line.
-                    Piterflow.PiterflowDevice_RawAdc.Decode(_interParameters.MainManager.PiterflowDevice.Data.GetUInt32((ushort)(addr + (2 * i))), decoded);
+                    Brilato.BrilatoDevice_RawAdc.Decode(_interParameters.MainManager.BrilatoDevice.Data.GetUInt32((ushort)(addr + (2 * i))), decoded);
                     str += string.Format("{0}\t{1}\r\n", decoded.AdcValue, decoded.Phase);
                     _rawDataAnalyser.OnTick(decoded);
                     this.OnNewExtraRawData(decoded);
@@ -2839,7 +2854,7 @@ namespace GalvoVio {
             }
         }
 
-        internal void OnNewExtraRawData(Piterflow.PiterflowDevice_RawAdc.PiterflowDevice_RawAdcValue data) {
+        internal void OnNewExtraRawData(Brilato.BrilatoDevice_RawAdc.BrilatoDevice_RawAdcValue data) {
             if (_wndExtraRawData != null) {
                 _wndExtraRawData.OnExtraRowDataTick(data);
             }

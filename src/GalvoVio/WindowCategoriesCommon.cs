@@ -912,8 +912,8 @@ namespace GalvoVio
                 }
 
                 // This comparison relies on the order of tAccess: any access above
-                // uncontrolledaccess is flagged as limited in the UserConfig window.
-                if (this._wndType == tWindowType.UserConfig && param.Access > Brilato.BrilatoDevice_ParamsDescr.Param.tAccess.uncontrolledaccess)
+                // freeaccess is flagged as limited in the UserConfig window.
+                if (this._wndType == tWindowType.UserConfig && param.Access > Brilato.BrilatoDevice_ParamsDescr.Param.tAccess.freeaccess)
                     param.Name = param.Name + string.Format(" [{0}]", CommonNamespace.StringProvider.GetString("AccessLimited"));
 
                 param.ForceUpdate();
@@ -1250,7 +1250,7 @@ namespace GalvoVio
 
                 // Date/time parameters take precedence over a list, and a list takes precedence
                 // over free entry.
-                if (descr.DateTimeType != Brilato.BrilatoDevice_ParamsDescr.Param.tDateTimeType.NotDateTime)
+                if (descr.DateTimeType != Brilato.BrilatoDevice_ParamsDescr.Param.tDateTime.None)
                 { this.ChangeValueDateTime(strTitle, strParameter, param, descr, initialValue); }
                 else             
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.IO;
 using OscillNamespace;
+using OscillNamespace_MultyLine;
 using CommonNamespace;
 using System.Collections.Generic;
 using GalvoVio.Source;
@@ -33,7 +34,7 @@ namespace GalvoVio
         private float[] _maxvalue;
         private string _workFolder = "";
 
-        private List<PiterflowDevice_CustomParam> _customParams;
+        private List<BrilatoDevice_CustomParam> _customParams;
 
         /// <summary>
         /// Starting one period in the past makes the first AddDataToGraph call recalculate the
@@ -113,7 +114,7 @@ namespace GalvoVio
             }
             
             
-            this._customParams = PiterflowDevice_CustomParamsProvider.Get().CustomParams;
+            this._customParams = BrilatoDevice_CustomParamsProvider.Get().CustomParams;
 
             _tempdata = new PointsData[2];   
             for (int i = 0; i < _tempdata.Length; i++)
@@ -371,30 +372,30 @@ namespace GalvoVio
             } // if
         } // ClearDataNotifier
 
-        private float GetData(PiterflowDevice_HistoryParams_DataPoint d, PiterflowDevice_HistoryParams_Regular descr)
+        private float GetData(BrilatoDevice_HistoryParams_DataPoint d, BrilatoDevice_HistoryParams_Regular descr)
         {
             float result = float.NaN;
 
-            PiterflowDevice dev = this._interParameters.MainManager.PiterflowDevice;
+            BrilatoDevice dev = this._interParameters.MainManager.BrilatoDevice;
 
             // A sample marked not valid always yields NaN, so it is left out of scale
             // calculations.
             if (!d.NotValid)
             {
                 // Built-in sources index KnownParams directly by their enum value. Anything from
-                // Last upward is looked up by name among the sample's custom parameters, and no
+                // Size upward is looked up by name among the sample's custom parameters, and no
                 // match leaves NaN.
-                if (descr.Type < PiterflowDevice_HistoryParams_Regular.tDataSource.Last) 
+                if (descr.Type < BrilatoDevice_HistoryParams_Regular.tDataSource.Size) 
                 {
                     AppSettings appSettings = this._mainWnd.AppSettings;
                     result = d.KnownParams[(int)descr.Type].Value;
 
                     switch (descr.Type)
                     {
-                        case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon1:
-                        case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon2:
-                        case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon3:
-                        case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon4:
+                        case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon1:
+                        case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon2:
+                        case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon3:
+                        case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon4:
 
                             // Reference channels are drawn as the configured constant when one is
                             // used. This way the graph shows the same reference that calibration
@@ -455,9 +456,9 @@ namespace GalvoVio
                         int validCnt = 0;
                         int valueStep = 0;
 
-                        PiterflowDevice_HistoryParams_DataPoint point = null;
+                        BrilatoDevice_HistoryParams_DataPoint point = null;
                         CurvePropertiesLayout[] curvesArray = null;
-                        PiterflowDevice_HistoryParams_DataPointArray array = null;
+                        BrilatoDevice_HistoryParams_DataPointArray array = null;
                         GraphSettings_Subband graphValueProp = subband == 0 ? 
                             this._mainWnd.AppSettings.Graph.GraphSettings.SubbandProperties[0]: 
                             this._mainWnd.AppSettings.Graph.GraphSettings.SubbandProperties[1];
@@ -621,37 +622,37 @@ namespace GalvoVio
                 validCurveCnt_K = 0;
                 legendCurveCnt_K = 0;
                 
-                // A type equal to Last means a custom parameter. It gets a curve name only if that
+                // A type equal to Size means a custom parameter. It gets a curve name only if that
                 // name exists in the current custom parameter list; otherwise the subband stays
                 // unnamed and disabled.
-                if ((int)graphValueProp.DataSource.Type <= (int)PiterflowDevice_HistoryParams_Regular.tDataSource.Last)
+                if ((int)graphValueProp.DataSource.Type <= (int)BrilatoDevice_HistoryParams_Regular.tDataSource.Size)
                 {
-                    if ((int)graphValueProp.DataSource.Type < (int)PiterflowDevice_HistoryParams_Regular.tDataSource.Last)
+                    if ((int)graphValueProp.DataSource.Type < (int)BrilatoDevice_HistoryParams_Regular.tDataSource.Size)
                     {
                         switch (graphValueProp.DataSource.Type)
                         {
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.None:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.None:
                                 curveName = "";
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.Discharge:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.Discharge:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_Discharge");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.ADC:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.ADC:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_ADC");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.InductorCurrent:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.InductorCurrent:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_InductorCurrent");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon1:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon1:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_Etalon1");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon2:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon2:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_Etalon2");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon3:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon3:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_Etalon3");
                                 break;
-                            case PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon4:
+                            case BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon4:
                                 curveName = StringProvider.GetString("GraphPropertiesDlg_DataSource_Etalon4");
                                 break;
                         } // switch
@@ -811,7 +812,7 @@ namespace GalvoVio
             }
         } // ClearGraph
 
-        private void AddDataToGraph(PiterflowDevice_HistoryParams_DataPoint lastData, bool immediate)
+        private void AddDataToGraph(BrilatoDevice_HistoryParams_DataPoint lastData, bool immediate)
         {
             int i;
             PointsData lastValue = null;
@@ -857,7 +858,7 @@ namespace GalvoVio
             if (_mainWnd != null)
             {
                 int i, iTotal, pointsToTake, cnt;
-                PiterflowDevice_HistoryParams_DataPointArray array = _mainWnd.DataArray;
+                BrilatoDevice_HistoryParams_DataPointArray array = _mainWnd.DataArray;
                 iTotal = array.GetCount();
                 pointsToTake = Math.Min(iTotal, array.GetMaxPoints());
 
@@ -923,9 +924,9 @@ namespace GalvoVio
             int idx;
 
             int validCnt = 0;
-            PiterflowDevice_HistoryParams_DataPoint sample;
+            BrilatoDevice_HistoryParams_DataPoint sample;
 
-            PiterflowDevice_HistoryParams_DataPointArray dataArray = this._mainWnd.DataArray;
+            BrilatoDevice_HistoryParams_DataPointArray dataArray = this._mainWnd.DataArray;
             AppSettings appSettings = this._mainWnd.AppSettings;
 
             int totalCnt = dataArray.GetCount();
@@ -965,15 +966,15 @@ namespace GalvoVio
         } // AnalizeValidSamples
 
 
-        private bool AnalizeSampleValidity(PiterflowDevice_HistoryParams_DataPoint sample)
+        private bool AnalizeSampleValidity(BrilatoDevice_HistoryParams_DataPoint sample)
         {
             float cur;
             bool result = false;
             AppSettings appSettings = this._mainWnd.AppSettings;
 
-            // Validity is judged only on the magnitude of the Current reading. A NaN reading is
+            // Validity is judged only on the magnitude of the ADC reading. A NaN reading is
             // never valid.
-            cur = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Current].Value;
+            cur = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.ADC].Value;
 
             if (!float.IsNaN(cur))
             {
@@ -1019,7 +1020,7 @@ namespace GalvoVio
             if (this._paired)
             {
                 AppSettings appSettings = this._mainWnd.AppSettings;
-                PiterflowDevice_HistoryParams_DataPoint sample;
+                BrilatoDevice_HistoryParams_DataPoint sample;
 
                 // The reading and reference are taken under the same lock, so both come from one
                 // sample.
@@ -1028,14 +1029,14 @@ namespace GalvoVio
                     sample = _mainWnd.LastData;
 
                     etalonFlow = GetEtalonFlow(sample);
-                    adcValue = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Current].Value;
+                    adcValue = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.ADC].Value;
                 }
 
-                PiterflowDevice dev;
+                BrilatoDevice dev;
 
                 if (this._interParameters != null)
                 {
-                    dev = this._interParameters.MainManager.PiterflowDevice;
+                    dev = this._interParameters.MainManager.BrilatoDevice;
                     accessLevel = dev.GetAccessLevel();
                 }
 
@@ -1110,7 +1111,7 @@ namespace GalvoVio
             } // if
         } // UpdateValidSamples
 
-        private float GetEtalonFlow(PiterflowDevice_HistoryParams_DataPoint sample)
+        private float GetEtalonFlow(BrilatoDevice_HistoryParams_DataPoint sample)
         {
             float result = float.NaN;
             AppSettings appSettings = this._mainWnd.AppSettings;
@@ -1140,16 +1141,16 @@ namespace GalvoVio
                 switch (appSettings.Calibration.EtalonFrequencymeter)
                 {
                     case 0:
-                        result = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon1].Value;
+                        result = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon1].Value;
                         break;
                     case 1:
-                        result = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon2].Value;
+                        result = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon2].Value;
                         break;
                     case 2:
-                        result = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon3].Value;
+                        result = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon3].Value;
                         break;
                     case 3:
-                        result = sample.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Etalon4].Value;
+                        result = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.Etalon4].Value;
                         break;
                 } // switch
             } // if
@@ -1171,14 +1172,14 @@ namespace GalvoVio
             double etalonSummator = 0;
 
             AppSettings appSettings;
-            PiterflowDevice_HistoryParams_DataPoint sample;
-            PiterflowDevice_HistoryParams_DataPointArray dataArray = this._mainWnd.DataArray;
-            PiterflowDevice dev = this._interParameters.MainManager.PiterflowDevice;
+            BrilatoDevice_HistoryParams_DataPoint sample;
+            BrilatoDevice_HistoryParams_DataPointArray dataArray = this._mainWnd.DataArray;
+            BrilatoDevice dev = this._interParameters.MainManager.BrilatoDevice;
             UInt16 accessLevel = dev.GetAccessLevel();
             appSettings = this._mainWnd.AppSettings;
 
-            PiterflowDevice.PiterflowDevice_WriteDataParams writeData;
-            PiterflowDevice_ParamsDescr.Param paramDescr = null;
+            BrilatoDevice.BrilatoDevice_WriteDataParams writeData;
+            BrilatoDevice_ParamsDescr.Param paramDescr = null;
 
             cnt = dataArray.GetCount();
 
@@ -1217,7 +1218,7 @@ namespace GalvoVio
                 {
                     lock (_mainWnd.LastData.Sync)
                     {
-                        adcValue = _mainWnd.LastData.KnownParams[(int)PiterflowDevice_HistoryParams_Regular.tDataSource.Current].Value;
+                        adcValue = _mainWnd.LastData.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.ADC].Value;
                     }
 
                     if (!float.IsNaN(adcValue))
@@ -1313,7 +1314,7 @@ namespace GalvoVio
                 } // if
             } // if
 
-            writeData = new PiterflowDevice.PiterflowDevice_WriteDataParams();
+            writeData = new BrilatoDevice.BrilatoDevice_WriteDataParams();
 
             // Zero writes only the zero parameter. Bottom writes the U1/Q1 pair and Top writes the
             // U2/Q2 pair, each pairing the averaged reading with the reference flow.
@@ -1325,25 +1326,25 @@ namespace GalvoVio
                     // write 12.5.
                     adcValue += dev.GetZero();
 
-                    paramDescr = dev.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.Zero);
-                    writeData.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(paramDescr, adcValue));
+                    paramDescr = dev.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Zero);
+                    writeData.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(paramDescr, adcValue));
 
 
                     break;
                 case AppSettings_Calibration.tCalibrationType.Bottom:
-                    paramDescr = dev.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.U1);
-                    writeData.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(paramDescr, adcValue));
+                    paramDescr = dev.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.U1);
+                    writeData.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(paramDescr, adcValue));
 
-                    paramDescr = dev.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.Q1);
-                    writeData.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(paramDescr, etalonFlow));
+                    paramDescr = dev.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Q1);
+                    writeData.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(paramDescr, etalonFlow));
 
                     break;
                 case AppSettings_Calibration.tCalibrationType.Top:
-                    paramDescr = dev.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.U2);
-                    writeData.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(paramDescr, adcValue));
+                    paramDescr = dev.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.U2);
+                    writeData.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(paramDescr, adcValue));
 
-                    paramDescr = dev.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.Q2);
-                    writeData.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(paramDescr, etalonFlow));
+                    paramDescr = dev.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Q2);
+                    writeData.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(paramDescr, etalonFlow));
 
                     break;
             } // switch

@@ -33,7 +33,7 @@ namespace GalvoVio
 
         Thread _thread;
 
-        private Communications.CommPortClass _commPort = new Communications.CommPortClass();
+        private Communications.CommPortClassDotNet _commPort = new Communications.CommPortClassDotNet();
 
         private WindowCategoriesCurrentOutput_Settings _settings;
         /// <summary>
@@ -438,7 +438,7 @@ namespace GalvoVio
         /// thrown, shown (unless interrupted), and returned as that status. If the port call itself
         /// throws, logicerror_error is returned, which every caller treats as fatal.
         /// </summary>
-        CommonNamespace.ILoggerDescription.TypeError ReadAnyData(CommPortClass commPort, byte[] inputBuffer, ref int nBytesRead)
+        CommonNamespace.ILoggerDescription.TypeError ReadAnyData(CommPortClassDotNet commPort, byte[] inputBuffer, ref int nBytesRead)
         {
             CommonNamespace.ILoggerDescription.TypeError result = CommonNamespace.ILoggerDescription.TypeError.size_error;
             CommonNamespace.ILoggerDescription.TypeError lastError = CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
@@ -516,7 +516,7 @@ namespace GalvoVio
                     // 1200 baud, 8 data bits, odd parity and one stop bit is the standard HART
                     // character format. The port is opened fresh for every operation and closed
                     // again in the finally block below.
-                    if (_commPort.OpenPort(portName, 1200, 8, System.IO.Ports.Parity.Odd, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, _settings.HartModemOwen) != System.ErrorCode.ERROR_SUCCESS)
+                    if (_commPort.OpenPort(portName, 1200, 8, System.IO.Ports.Parity.Odd, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, _settings.HartModemOwen) != CommonNamespace.ILoggerDescription.TypeError.no_error)
                     {
                         throw new System.Exception(_commPort.GetStrLastError());
                     }
@@ -694,7 +694,7 @@ namespace GalvoVio
 
             CommonNamespace.ILogger logger = _interParameters.MainManager;
             // The request is addressed by the polling address chosen in the combo box, 0 to 15.
-            byte[] outputBuffer = PiterflowDevice.RequestHartBoardId((byte)_settings.HartAddr);
+            byte[] outputBuffer = BrilatoDevice.RequestHartBoardId((byte)_settings.HartAddr);
             logger.OnInformation(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, CommonNamespace.StringProvider.GetString("Queries_GetHartId"));
 
             // Up to _attemptCnt (5) request/reply attempts. A timeout or a reply the parser
@@ -742,7 +742,7 @@ namespace GalvoVio
                     throw new System.Exception(_commPort.GetStrLastError());
                 }
 
-                if (PiterflowDevice.AnalizeHartBoardId(inputBuffer, nRead, hartId, logger, ref AdapterVersion))
+                if (BrilatoDevice.AnalizeHartBoardId(inputBuffer, nRead, hartId, logger, ref AdapterVersion))
                 {
                     break;
                 }
@@ -776,7 +776,7 @@ namespace GalvoVio
             byte[] inputBuffer = new byte[1024];
 
             CommonNamespace.ILogger logger = _interParameters.MainManager;
-            byte[] outputBuffer = PiterflowDevice.RequestUniqueId(hartId);
+            byte[] outputBuffer = BrilatoDevice.RequestUniqueId(hartId);
             logger.OnInformation(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, CommonNamespace.StringProvider.GetString("Queries_GetHartUniqueId"));
 
             for (attempt = 0; attempt < cnt; attempt++)
@@ -820,7 +820,7 @@ namespace GalvoVio
                     throw new System.Exception(_commPort.GetStrLastError());
                 }
 
-                if (PiterflowDevice.AnalizeUniqueId(inputBuffer, nRead, hartId, uniqueid, logger))
+                if (BrilatoDevice.AnalizeUniqueId(inputBuffer, nRead, hartId, uniqueid, logger))
                 {
                     break;
                 }
@@ -853,7 +853,7 @@ namespace GalvoVio
             byte[] inputBuffer = new byte[1024];
 
             CommonNamespace.ILogger logger = _interParameters.MainManager;
-            byte[] outputBuffer = PiterflowDevice.RequestQ3FromHart(hartId);
+            byte[] outputBuffer = BrilatoDevice.RequestQ3FromHart(hartId);
             logger.OnInformation(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, CommonNamespace.StringProvider.GetString("Queries_GetQ3fromHART"));
 
             for (attempt = 0; attempt < cnt; attempt++)
@@ -897,7 +897,7 @@ namespace GalvoVio
                     throw new System.Exception(_commPort.GetStrLastError());
                 }
 
-                if (PiterflowDevice.AnalizeQ3FromHart(inputBuffer, nRead, hartId, ref q3, logger))
+                if (BrilatoDevice.AnalizeQ3FromHart(inputBuffer, nRead, hartId, ref q3, logger))
                 {
                     break;
                 }
@@ -932,7 +932,7 @@ namespace GalvoVio
             byte[] inputBuffer = new byte[1024];
 
             CommonNamespace.ILogger logger = _interParameters.MainManager;
-            byte[] outputBuffer = PiterflowDevice.RequestSetDynamicRange(hartId, min, max);
+            byte[] outputBuffer = BrilatoDevice.RequestSetDynamicRange(hartId, min, max);
             logger.OnInformation(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, CommonNamespace.StringProvider.GetString("Queries_SetDynamicRangeHART"));
 
             for (attempt = 0; attempt < cnt; attempt++)
@@ -976,7 +976,7 @@ namespace GalvoVio
                     throw new System.Exception(_commPort.GetStrLastError());
                 }
 
-                if (PiterflowDevice.AnalizeSetDynamicRange(inputBuffer, nRead, hartId, ref min, ref max,  logger))
+                if (BrilatoDevice.AnalizeSetDynamicRange(inputBuffer, nRead, hartId, ref min, ref max,  logger))
                 {
                     outMin = min;
                     outMax = max;
@@ -1012,7 +1012,7 @@ namespace GalvoVio
             byte[] inputBuffer = new byte[1024];
 
             CommonNamespace.ILogger logger = _interParameters.MainManager;
-            byte[] outputBuffer = PiterflowDevice.RequestDynamicRange(hartId);
+            byte[] outputBuffer = BrilatoDevice.RequestDynamicRange(hartId);
             logger.OnInformation(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, CommonNamespace.StringProvider.GetString("CurrentOutput_ReadingDynamicRange"));
 
             for (attempt = 0; attempt < cnt; attempt++)
@@ -1056,7 +1056,7 @@ namespace GalvoVio
                     throw new System.Exception(_commPort.GetStrLastError());
                 }
 
-                if (PiterflowDevice.AnalizeDynamicRange(inputBuffer, nRead, hartId, ref Qmin, ref Qmax, logger))
+                if (BrilatoDevice.AnalizeDynamicRange(inputBuffer, nRead, hartId, ref Qmin, ref Qmax, logger))
                 {
                     break;
                 }

@@ -38,7 +38,7 @@ namespace GalvoVio
 
 		String _workFolder = "";
 
-		List<PiterflowDevice_CustomParam> _customParams;
+		List<BrilatoDevice_CustomParam> _customParams;
 
 		public WindowCategoriesDebugParams(MainWindow mainWnd)
 		{
@@ -62,7 +62,7 @@ namespace GalvoVio
 			_paramsArray = new List<Object>();
 			_viewCtrlArray = new List<DebugParamsList>();
 
-			_customParams = PiterflowDevice_CustomParamsProvider.Get().CustomParams;
+			_customParams = BrilatoDevice_CustomParamsProvider.Get().CustomParams;
 
 			_splitterHeight1 = MainGrid_Splitter1.Height;
 			// The service row starts collapsed; its splitter height is kept in _splitterHeight1.
@@ -197,22 +197,22 @@ namespace GalvoVio
 				if (_interParameters != null)
 				{
 					strDevice = String.Format("{0}{1}-{2}-{3}",
-					_interParameters.MainManager.PiterflowDevice.GetStrDeviceType(),
-					_interParameters.MainManager.PiterflowDevice.GetStrDU(),
-					PiterflowDevice.GetStrMaxFlow(_interParameters.MainManager.PiterflowDevice.GetMaxFlowUni()),
-					_interParameters.MainManager.PiterflowDevice.GetStrClass()
+					_interParameters.MainManager.BrilatoDevice.GetStrDeviceType(),
+					_interParameters.MainManager.BrilatoDevice.GetStrDU(),
+					BrilatoDevice.GetStrMaxFlow(_interParameters.MainManager.BrilatoDevice.GetMaxFlowUni()),
+					_interParameters.MainManager.BrilatoDevice.GetStrClass()
 					);
 
 					switch (status)
 					{
 						case ILoggerDescription.ConnectionStatus.disconnected:
-							if (_interParameters.MainManager.PiterflowDevice.WasConnected)
+							if (_interParameters.MainManager.BrilatoDevice.WasConnected)
 								strStatus = String.Format("{0} \"{1}\"", StringProvider.GetString("ConnectionStatus_DisconnectedFrom"), strDevice);
 							else strStatus = StringProvider.GetString("ConnectionStatus_Disconnected");
 							brush = _brushNoConnection;
 							break;
 						case ILoggerDescription.ConnectionStatus.connected:
-							if (_interParameters.MainManager.PiterflowDevice.WasConnected)
+							if (_interParameters.MainManager.BrilatoDevice.WasConnected)
 							{
 								strStatus = String.Format("{0} \"{1}\"", StringProvider.GetString("ConnectionStatus_ConnectedTo"), strDevice);
 								// Connected to a previously connected device is drawn in the
@@ -240,7 +240,7 @@ namespace GalvoVio
 			catch (Exception) { }
 		}
 
-		public void OnUpdatePiterflowParametersHandler(object sender, EventArgs e)
+		public void OnUpdateBrilatoParametersHandler(object sender, EventArgs e)
 		{
 			try
 			{
@@ -339,7 +339,7 @@ namespace GalvoVio
 		{
 			// Edits need a paired device and a parameter that is not read-only.
 			if (!_paired) return;
-			if (item.CustomDescript.Access == PiterflowDevice_CustomParam.fAccessType.r) return;
+			if (item.CustomDescript.Access == BrilatoDevice_CustomParam.tAccess.ReadOnly) return;
 			ChangeValue(item);
 		}
 
@@ -380,9 +380,9 @@ namespace GalvoVio
 			Type paramType = null;
 			Object paramValue = null;
 
-			PiterflowDevice pd = _interParameters.MainManager.PiterflowDevice;
+			BrilatoDevice pd = _interParameters.MainManager.BrilatoDevice;
 
-			PiterflowDevice.PiterflowDevice_WriteDataParams writeParams = new PiterflowDevice.PiterflowDevice_WriteDataParams();
+			BrilatoDevice.BrilatoDevice_WriteDataParams writeParams = new BrilatoDevice.BrilatoDevice_WriteDataParams();
 
 			if (param.ParamDescr == null) return;
 			// Reads the cached value at the parameter's address as the boxed CLR type matching its
@@ -390,22 +390,22 @@ namespace GalvoVio
 			switch (param.CustomDescript.Type)
 			{
 				default: return;
-				case PiterflowDevice_CustomParam.fValueType.UShort:
+				case BrilatoDevice_CustomParam.fValueType.UShort:
 					paramValue = pd.Data.GetUInt16(param.CustomDescript.Addr);
 					break;
-				case PiterflowDevice_CustomParam.fValueType.SShort:
+				case BrilatoDevice_CustomParam.fValueType.SShort:
 					paramValue = pd.Data.GetSInt16(param.CustomDescript.Addr);
 					break;
-				case PiterflowDevice_CustomParam.fValueType.ULong:
+				case BrilatoDevice_CustomParam.fValueType.ULong:
 					paramValue = pd.Data.GetUInt32(param.CustomDescript.Addr);
 					break;
-				case PiterflowDevice_CustomParam.fValueType.SLong:
+				case BrilatoDevice_CustomParam.fValueType.SLong:
 					paramValue = pd.Data.GetSInt32(param.CustomDescript.Addr);
 					break;
-				case PiterflowDevice_CustomParam.fValueType.Float:
+				case BrilatoDevice_CustomParam.fValueType.Float:
 					paramValue = pd.Data.GetFloat(param.CustomDescript.Addr);
 					break;
-				case PiterflowDevice_CustomParam.fValueType.Double:
+				case BrilatoDevice_CustomParam.fValueType.Double:
 					paramValue = pd.Data.GetDouble(param.CustomDescript.Addr);
 					break;
 			}
@@ -460,7 +460,7 @@ namespace GalvoVio
 				// Each write request carries exactly one parameter; assigning Params4Write passes
 				// it to the device object.
 				writeParams.Clear();
-				writeParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(param.ParamDescr, paramValue));
+				writeParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param.ParamDescr, paramValue));
 				pd.Params4Write = writeParams; 
 			}
 		}
@@ -470,7 +470,7 @@ namespace GalvoVio
 		/// suspend list, without duplicates and only for params with Update set; when resumed,
 		/// every suspended range starting there is removed.
 		/// </summary>
-		private void OnUpdateSuspensedDelegate(PiterflowDevice_CustomParam param, bool updateSuspended)
+		private void OnUpdateSuspensedDelegate(BrilatoDevice_CustomParam param, bool updateSuspended)
 		{
 			if (param != null)
 			{
@@ -478,21 +478,21 @@ namespace GalvoVio
 				{
 					if (_interParameters.MainManager != null)
 					{
-						if (_interParameters.MainManager.PiterflowDevice != null)
+						if (_interParameters.MainManager.BrilatoDevice != null)
 						{
 							if (updateSuspended == true)
 							{
 								if (param.Update == true)
 								{
 
-									for (int i = 0; i < _interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdate.Count; i++)
+									for (int i = 0; i < _interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdate.Count; i++)
 									{
-										if (_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdate[i].StartAddr == param.Addr)
+										if (_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdate[i].StartAddr == param.Addr)
 										{
-											PiterflowDevice.ModbusAddrDiap diap = _interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdate[i];
-											if (_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend.IndexOf(diap) == -1)
+											BrilatoDevice.ModbusAddrDiap diap = _interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdate[i];
+											if (_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend.IndexOf(diap) == -1)
 											{
-												_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend.Add(diap);
+												_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend.Add(diap);
 											}
 										}
 									}
@@ -506,17 +506,17 @@ namespace GalvoVio
 								int size;
 								do
 								{
-									size = _interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend.Count;
+									size = _interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend.Count;
 									for (int i = 0; i < size; i++)
 									{
-										if (_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend[i].StartAddr == param.Addr)
+										if (_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend[i].StartAddr == param.Addr)
 										{
-											_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend.RemoveAt(i);
+											_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend.RemoveAt(i);
 											break;
 										}
 									}
 								}
-								while (size!=_interParameters.MainManager.PiterflowDevice.DebugParamsAddressesUpdateSuspend.Count);
+								while (size!=_interParameters.MainManager.BrilatoDevice.DebugParamsAddressesUpdateSuspend.Count);
 							}
 						}
 					}
@@ -590,7 +590,7 @@ namespace GalvoVio
 			String title = "";
 			String errDesc = "";
 
-			PiterflowDevice_RawAdcArray array = new PiterflowDevice_RawAdcArray();
+			BrilatoDevice_RawAdcArray array = new BrilatoDevice_RawAdcArray();
 
 			title = textUploadFilePath.Text;
 			try
@@ -615,10 +615,10 @@ namespace GalvoVio
 						{
 							if (_interParameters.MainManager != null)
 							{
-								if (_interParameters.MainManager.PiterflowDevice != null)
+								if (_interParameters.MainManager.BrilatoDevice != null)
 								{
 									// Puts the samples into the device's RawAdcArray4Write.
-									_interParameters.MainManager.PiterflowDevice.RawAdcArray4Write.Load(array);
+									_interParameters.MainManager.BrilatoDevice.RawAdcArray4Write.Load(array);
 								}
 							}
 						}

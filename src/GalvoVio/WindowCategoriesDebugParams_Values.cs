@@ -137,15 +137,15 @@ namespace GalvoVio
         }
 
         // ссылка на кастомные данные
-        PiterflowDevice_CustomParam _param;
-        public PiterflowDevice_CustomParam CustomDescript
+        BrilatoDevice_CustomParam _param;
+        public BrilatoDevice_CustomParam CustomDescript
         {
             get { return _param; }
             set { _param = value; }
         }
 
-        PiterflowDevice_ParamsDescr.Param _paramDescr;
-        internal PiterflowDevice_ParamsDescr.Param ParamDescr
+        BrilatoDevice_ParamsDescr.Param _paramDescr;
+        internal BrilatoDevice_ParamsDescr.Param ParamDescr
         {
             get { return _paramDescr; }
         }
@@ -166,48 +166,48 @@ namespace GalvoVio
 
         }
 
-        public WindowCategoriesDebugParams_Values(PiterflowDevice_CustomParam param, Source.InterParameters interParameters, OnUpdateSuspensedDelegate onUpdateSuspensed)
+        public WindowCategoriesDebugParams_Values(BrilatoDevice_CustomParam param, Source.InterParameters interParameters, OnUpdateSuspensedDelegate onUpdateSuspensed)
         { 
             _param = param;
             _interParameters = interParameters;
             _onUpdateSuspensed = onUpdateSuspensed;
 
             int size;
-            PiterflowDevice_ParamsDescr.Param.tValueType vt = PiterflowDevice_ParamsDescr.Param.tValueType.USHORT;
-            PiterflowDevice_ParamsDescr.Param.tAccess access = PiterflowDevice_ParamsDescr.Param.tAccess.freeaccess;
+            BrilatoDevice_ParamsDescr.Param.tValueType vt = BrilatoDevice_ParamsDescr.Param.tValueType.USHORT;
+            BrilatoDevice_ParamsDescr.Param.tAccess access = BrilatoDevice_ParamsDescr.Param.tAccess.freeaccess;
             // Builds the register description from the parameter's type. The size is the value
             // width in bytes: 2 for short types, 4 for long and float, 8 for double.
             if (_param != null)
             {
                 switch (_param.Type)
                 {
-                    case PiterflowDevice_CustomParam.fValueType.UShort:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.USHORT;
+                    case BrilatoDevice_CustomParam.fValueType.UShort:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.USHORT;
                         size = 2;
                         break;
 
-                    case PiterflowDevice_CustomParam.fValueType.SShort:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.SSHORT;
+                    case BrilatoDevice_CustomParam.fValueType.SShort:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.SSHORT;
                         size = 2;
                         break;
 
-                    case PiterflowDevice_CustomParam.fValueType.ULong:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.ULONG;
+                    case BrilatoDevice_CustomParam.fValueType.ULong:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.ULONG;
                         size = 4;
                         break;
 
-                    case PiterflowDevice_CustomParam.fValueType.SLong:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.SLONG;
+                    case BrilatoDevice_CustomParam.fValueType.SLong:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.SLONG;
                         size = 4;
                         break;
 
-                    case PiterflowDevice_CustomParam.fValueType.Float:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.FLOAT;
+                    case BrilatoDevice_CustomParam.fValueType.Float:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.FLOAT;
                         size = 4;
                         break;
 
-                    case PiterflowDevice_CustomParam.fValueType.Double:
-                        vt = PiterflowDevice_ParamsDescr.Param.tValueType.DOUBLE;
+                    case BrilatoDevice_CustomParam.fValueType.Double:
+                        vt = BrilatoDevice_ParamsDescr.Param.tValueType.DOUBLE;
                         size = 8;
                         break;
 
@@ -223,8 +223,8 @@ namespace GalvoVio
                 {
                     // AccessLevel is cast by its numeric value straight to the description's
                     // access enum.
-                    access = (PiterflowDevice_ParamsDescr.Param.tAccess) param.AccessLevel;
-                    _paramDescr = new PiterflowDevice_ParamsDescr.Param(param.Addr, PiterflowDevice_ParamsDescr.Param.tPublicType.Size, vt, access, size, param.Name);    
+                    access = (BrilatoDevice_ParamsDescr.Param.tAccess) param.AccessLevel;
+                    _paramDescr = new BrilatoDevice_ParamsDescr.Param(param.Addr, BrilatoDevice_ParamsDescr.Param.tPublicType.Size, vt, access, size, param.Name);    
                 }
                 
             }
@@ -262,16 +262,16 @@ namespace GalvoVio
                 _checkEnabled = false;
                 return;
             }
-            PiterflowDevice device = _interParameters.MainManager.PiterflowDevice;
+            BrilatoDevice device = _interParameters.MainManager.BrilatoDevice;
             _number = string.Format("{0}", _param.Number);
             // Only parameters that are updated can be chosen or unchosen for sending.
             _checkEnabled = _param.Update; // , если для update, то и для выбора тоже
             _name = string.Format("{0}", _param.Name);
-            if (_param.Access == PiterflowDevice_CustomParam.tAccess.ReadOnly)
+            if (_param.Access == BrilatoDevice_CustomParam.tAccess.ReadOnly)
             {
                 _access = "RO";
             }
-            else if (_param.Access == PiterflowDevice_CustomParam.tAccess.ReadWrite)
+            else if (_param.Access == BrilatoDevice_CustomParam.tAccess.ReadWrite)
             {
                 // A nonzero access level is shown by its name from the device, for example "RW
                 // [name]". Level 0 shows plain "RW".
@@ -287,27 +287,27 @@ namespace GalvoVio
             _addr = string.Format("{0}", _param.Addr);
             switch (_param.Type)
             {
-                case PiterflowDevice_CustomParam.fValueType.UShort:
+                case BrilatoDevice_CustomParam.fValueType.UShort:
                     _type = "ushort";
                     break;
 
-                case PiterflowDevice_CustomParam.fValueType.SShort:
+                case BrilatoDevice_CustomParam.fValueType.SShort:
                     _type = "sshort";
                     break;
 
-                case PiterflowDevice_CustomParam.fValueType.ULong:
+                case BrilatoDevice_CustomParam.fValueType.ULong:
                     _type = "ulong";
                     break;
 
-                case PiterflowDevice_CustomParam.fValueType.SLong:
+                case BrilatoDevice_CustomParam.fValueType.SLong:
                     _type = "slong";
                     break;
 
-                case PiterflowDevice_CustomParam.fValueType.Float:
+                case BrilatoDevice_CustomParam.fValueType.Float:
                     _type = "float";
                     break;
 
-                case PiterflowDevice_CustomParam.fValueType.Double:
+                case BrilatoDevice_CustomParam.fValueType.Double:
                     _type = "double";
                     break;
             }
@@ -317,22 +317,22 @@ namespace GalvoVio
             // declared width. Float and double values are formatted with two decimals.
             switch (_param.Type)
             {
-                case PiterflowDevice_CustomParam.fValueType.UShort:
+                case BrilatoDevice_CustomParam.fValueType.UShort:
                     _value = device.Data.GetUInt16(_param.Addr).ToString();
                     break;
-                case PiterflowDevice_CustomParam.fValueType.SShort:
+                case BrilatoDevice_CustomParam.fValueType.SShort:
                     _value = device.Data.GetSInt16(_param.Addr).ToString();
                     break;
-                case PiterflowDevice_CustomParam.fValueType.ULong:
+                case BrilatoDevice_CustomParam.fValueType.ULong:
                     _value = device.Data.GetUInt32(_param.Addr).ToString();
                     break;
-                case PiterflowDevice_CustomParam.fValueType.SLong:
+                case BrilatoDevice_CustomParam.fValueType.SLong:
                     _value = device.Data.GetSInt32(_param.Addr).ToString();
                     break;
-                case PiterflowDevice_CustomParam.fValueType.Float:
+                case BrilatoDevice_CustomParam.fValueType.Float:
                     _value = FloatFormatter.Set(device.Data.GetFloat(_param.Addr), "F2");
                     break;
-                case PiterflowDevice_CustomParam.fValueType.Double:
+                case BrilatoDevice_CustomParam.fValueType.Double:
                     _value = FloatFormatter.SetD(device.Data.GetDouble(_param.Addr), "F2");
                     break;
             }
@@ -342,7 +342,7 @@ namespace GalvoVio
         }
 
         // объявлялки делегата и указателя на метод для обработки ошибки update для Debug-Params
-        internal delegate void OnUpdateSuspensedDelegate(PiterflowDevice_CustomParam param, bool updateSuspended);
+        internal delegate void OnUpdateSuspensedDelegate(BrilatoDevice_CustomParam param, bool updateSuspended);
     }
 
 

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using WinForms = System.Windows.Forms;
 using CommonNamespace;
 using OscillNamespace_MultyLine;
+using OscillNamespace;
 using GalvoVio.Source;
 using GalvoVio.Brilato;
 
@@ -36,7 +37,7 @@ namespace GalvoVio
         private System.Drawing.Pen _secondPen;
 
         private WindowCategoriesExtraRawData_ViewSettings _viewSettings;
-        private ExtraRawDataGraphDraw _graphSettings;
+        private AppSettings_Graph_Draw _graphSettings;
 
         private float[] _minvalue;
         private float[] _maxvalue;
@@ -118,7 +119,7 @@ namespace GalvoVio
 
             // _graphSettings must exist before ApplyViewSettings writes into its
             // SubbandProperties.
-            _graphSettings = new ExtraRawDataGraphDraw();
+            _graphSettings = new AppSettings_Graph_Draw();
             ApplyViewSettings();
             
             // _oscil stays null unless the hosted child is exactly Oscill_MultyLine.
@@ -548,7 +549,7 @@ namespace GalvoVio
 
             string check = "";
 
-            ExtraRawDataGraphDraw graphSettings = _graphSettings;
+            AppSettings_Graph_Draw graphSettings = _graphSettings;
 
             GraphSettings_Subband subbandSettings;
 
@@ -822,7 +823,7 @@ namespace GalvoVio
 
             GraphSettings_Subband subbandSettings = null;
             ExtraRawData_DataPointArray arr = null;
-            ExtraRawDataGraphDraw graphSettings = _graphSettings;
+            AppSettings_Graph_Draw graphSettings = _graphSettings;
 
             try
             {

@@ -56,7 +56,7 @@ namespace GalvoVio
             set { _interParameters = value; }
         }
 
-        private CommPortClass _commPort = new CommPortClass();
+        private CommPortClassDotNet _commPort = new CommPortClassDotNet();
 
         /// <summary>
         /// Событие "Обработать пакет"
@@ -506,7 +506,7 @@ namespace GalvoVio
                             System.IO.Ports.StopBits.One,
                             System.IO.Ports.Handshake.None,
                             false
-                            ) != Communications.CommunicationErrorStatus.CES_NO_ERROR)
+                            ) != ILoggerDescription.TypeError.no_error)
                         {
                             throw new Exception(_commPort.GetStrLastError());
                         }
@@ -705,7 +705,7 @@ namespace GalvoVio
         /// <param name="inputBuffer">Принятые данные</param>
         /// <param name="nBytesRead">Сколько байт принято</param>
         /// <returns>Код ошибки</returns>
-        private ILoggerDescription.TypeError ReadAnyData(CommPortClass commPort,
+        private ILoggerDescription.TypeError ReadAnyData(CommPortClassDotNet commPort,
             byte[] inputBuffer, ref int nBytesRead)
         {
             // Returns no_error or timeout_error to the caller. For any other code it logs, shows

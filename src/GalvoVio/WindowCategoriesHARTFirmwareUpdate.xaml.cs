@@ -64,7 +64,7 @@ namespace GalvoVio
         WindowCategoriesHARTFirmwareUpdate_Settings _settings = null;
         bool _userStop;
 
-        Communications.CommPortClass _commPort = new Communications.CommPortClass();
+        Communications.CommPortClassDotNet _commPort = new Communications.CommPortClassDotNet();
         AutoResetEvent _busyevent = new AutoResetEvent(false);
         byte _address = 1;                  // Для традиционного последетельного протокола
         byte _function = UPLOAD_FIRMWARE_FUNCTION_HART;
@@ -761,7 +761,7 @@ namespace GalvoVio
                             // HART always opens at 1200 baud, 8 data bits, odd parity and one stop
                             // bit. The baud rate, parity and stop bits chosen for RS-485 play no
                             // part here.
-                            if ((_commPort.OpenPort(portName, 1200, 8, System.IO.Ports.Parity.Odd, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, _settings.Interface == WindowCategoriesHARTFirmwareUpdate_Settings.tInterface.hart_interface_owen) != Communications.CommPortClass.CommResult.SUCCESS))
+                            if ((_commPort.OpenPort(portName, 1200, 8, System.IO.Ports.Parity.Odd, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, _settings.Interface == WindowCategoriesHARTFirmwareUpdate_Settings.tInterface.hart_interface_owen) != ILoggerDescription.TypeError.no_error))
                             {
                                 throw new Exception(_commPort.GetStrLastError());
                             }
@@ -775,7 +775,7 @@ namespace GalvoVio
                         }
                         else if (_settings.Interface == WindowCategoriesHARTFirmwareUpdate_Settings.tInterface.serial_interface)
                         {
-                            if ((_commPort.OpenPort(portName, _settings.BaudRate, 8, _settings.Parity, _settings.StopBits, System.IO.Ports.Handshake.None, false) != Communications.CommPortClass.CommResult.SUCCESS))
+                            if ((_commPort.OpenPort(portName, _settings.BaudRate, 8, _settings.Parity, _settings.StopBits, System.IO.Ports.Handshake.None, false) != ILoggerDescription.TypeError.no_error))
                             {
                                 throw new Exception(_commPort.GetStrLastError());
                             }
@@ -853,7 +853,7 @@ namespace GalvoVio
             ILogger logger;
 
             logger = _interParameters.MainManager;
-            if ((_commPort.WriteData(buffer, offset, count) != Communications.CommPortClass.CommResult.SUCCESS))
+            if ((_commPort.WriteData(buffer, offset, count) != ILoggerDescription.TypeError.no_error))
             {
                 throw new Exception(_commPort.GetStrLastError());
             }
@@ -1301,7 +1301,7 @@ namespace GalvoVio
         /// Returns no_error or timeout_error to the callers' retry loops. Any other port error is
         /// shown in a message box here and its code is returned, so the caller then throws as well.
         /// </summary>
-        private ILoggerDescription.TypeError ReadAnyData(Communications.CommPortClass commPort,
+        private ILoggerDescription.TypeError ReadAnyData(Communications.CommPortClassDotNet commPort,
             byte[] inputBuffer, ref int nBytesRead)
         {
             ILogger logger;

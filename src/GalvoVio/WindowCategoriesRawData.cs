@@ -12,6 +12,7 @@ using System.Windows.Markup;
 
 using CommonNamespace;
 using OscillNamespace_MultyLine;
+using OscillNamespace;
 
 namespace GalvoVio {
 	/// <summary>
@@ -421,8 +422,8 @@ namespace GalvoVio {
 
 				int i, ind = -1;
 				for(i = 0; i < comboScale.Items.Count; i++) {
-					if(comboScale.Items[i].GetType() == typeof(WindowCategoriesRawData_ComboScale)) {
-						WindowCategoriesRawData_ComboScale cbItem = (WindowCategoriesRawData_ComboScale)(comboScale.Items[i]);
+					if(comboScale.Items[i].GetType() == typeof(WindowCategoriesExtraRawData_ComboScale)) {
+						WindowCategoriesExtraRawData_ComboScale cbItem = (WindowCategoriesExtraRawData_ComboScale)(comboScale.Items[i]);
 						if(cbItem.Data == _viewSettings.Scale) {
 							ind = i;
 							break;
@@ -461,7 +462,7 @@ namespace GalvoVio {
 					MessageBox.Show("Не выбран масштаб", CommonNamespace.StringProvider.GetString("MessageBoxes_Exception"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					return;
 				}
-				_viewSettings.Scale = ((WindowCategoriesRawData_ComboScale)comboScale.Items[comboScale.SelectedIndex]).Data;
+				_viewSettings.Scale = ((WindowCategoriesExtraRawData_ComboScale)comboScale.Items[comboScale.SelectedIndex]).Data;
 
 				_viewSettings.MaxValue = FloatFormatter.Get(textMaxValue.Text);
 				_viewSettings.MinValue = FloatFormatter.Get(textMinValue.Text);
@@ -571,7 +572,7 @@ namespace GalvoVio {
 						pData[ind].Current = prop[ind].Current;
 						pData[ind].Legend = prop[ind].Legend;
 						pData[ind].Opacity = prop[ind].Opacity;
-						pData[ind].YOffset = 0.0;
+						pData[ind].YOffset = 0.0f;
 					}
 					else {
 						pData[ind].Enable = false;
@@ -1032,7 +1033,7 @@ namespace GalvoVio {
 
 			// Items are created from tScale values 0..2, so a combo index equals the enum value.
 			for(ix = 0; ix < 3; ix++) {
-				WindowCategoriesRawData_ComboScale item = new WindowCategoriesRawData_ComboScale((GraphSettings_Subband.tScale)ix);
+				WindowCategoriesExtraRawData_ComboScale item = new WindowCategoriesExtraRawData_ComboScale((GraphSettings_Subband.tScale)ix);
 				comboScale.Items.Add(item);
 			}
 		}

@@ -570,7 +570,7 @@ namespace GalvoVio {
 			record.m_out1type = device.GetF1OutputType();
 			record.m_out2type = device.GetF2OutputType();
 			record.m_cmp1 = device.GetCmp1();
-			record.m_cmp1 = device.GetCmp2();
+			record.m_cmp2 = device.GetCmp2();
 			record.m_weightimp = device.GetImpulseWeight();
 			record.m_rev_nonmetrologic = device.Data.Version.SoftwareVersionXX; 
 			rtcValue = device.GetRTCBcd();
@@ -2500,19 +2500,19 @@ namespace GalvoVio {
 			localdb.SetTunes(tunes, ref strerror, false);
 			if (localdb.Connection != null)
 			{
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.hardname], 		_descrHardware);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.joining_e], 		_descrJoining);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.purpose_e], 		_descrPurpose);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.magnsys_e], 		_descrMagnetSys);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.modification_e], 	_descrModifications);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.tempclass_e], 		_descrTClass);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.pmax_e], 			_descrPMax);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.protection_e], 		_descrProtection);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.electrode_e], 		_descrElectrodes);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.interface_e], 		_descrInterface);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.manufacturer_e], 	_descrManufacturer);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.stateregister_e], 	_descrStateRegister);
-				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevicesColumnsIndexes.package_e], 		_descrPackage);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.hard_name], 		_descrHardware);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.joining_e], 		_descrJoining);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.purpose_e], 		_descrPurpose);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.magnsys_e], 		_descrMagnetSys);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.modification_e], 	_descrModifications);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.tempclass_e], 		_descrTClass);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.pmax_e], 			_descrPMax);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.protection_e], 		_descrProtection);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.electrode_e], 		_descrElectrodes);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.interface_e], 		_descrInterface);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.manufacturer_e], 	_descrManufacturer);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.stateregister_e], 	_descrStateRegister);
+				UpdateOneEnumDescriptor(localdb, localdb._brilatodatabase, localdb._adevices, GalvoVio.DB.DBFlowmeter.StrDevicesColNames[(int)GalvoVio.DB.DBFlowmeter.tDevices.package_e], 		_descrPackage);
 			}
 			localdb.Tunes = null;
 			

@@ -1,6 +1,6 @@
 using CommonNamespace;
 using GalvoVio.Brilato;
-using GalvoVio.Brilato.PiterflowDevice;
+using static GalvoVio.Brilato.BrilatoDevice;
 using GalvoVio.Source;
 using System;
 using System.Runtime.InteropServices;
@@ -72,7 +72,7 @@ namespace GalvoVio
             }
         }
 
-        PiterflowDevice_WriteDataParams _writeDataParams = new PiterflowDevice_WriteDataParams();
+        BrilatoDevice_WriteDataParams _writeDataParams = new BrilatoDevice_WriteDataParams();
 
         public Grid CategoriesContent
         {
@@ -173,8 +173,8 @@ namespace GalvoVio
                 // Nothing is selected until InterParameters is assigned.
                 if (_interParameters != null)
                 {
-                    SetComboOutputTypes(comboOutput1Type, _interParameters.MainManager.PiterflowDevice.GetF1OutputType());
-                    SetComboOutputTypes(comboOutput2Type, _interParameters.MainManager.PiterflowDevice.GetF2OutputType());
+                    SetComboOutputTypes(comboOutput1Type, _interParameters.MainManager.BrilatoDevice.GetF1OutputType());
+                    SetComboOutputTypes(comboOutput2Type, _interParameters.MainManager.BrilatoDevice.GetF2OutputType());
                 }
             }
             catch (Exception e)
@@ -186,7 +186,7 @@ namespace GalvoVio
         {
             combo.Items.Clear();
             int i;
-            PiterflowDevice_Lists lists = PiterflowDevice_Lists.Get();
+            BrilatoDevice_Lists lists = BrilatoDevice_Lists.Get();
             // Items keep the list's order, and the internal value is narrowed to UInt16 to compare
             // with the device output type.
             for (i = 0; i < lists.OutputType.GetLength(); i++)
@@ -245,7 +245,7 @@ namespace GalvoVio
             }
         }
 
-        public void OnUpdatePiterflowParametersHandler(object sender, EventArgs e)
+        public void OnUpdateBrilatoParametersHandler(object sender, EventArgs e)
         {
             try
             {
@@ -292,7 +292,7 @@ namespace GalvoVio
                 if (comboOutput1Type.SelectedItem != null)
                 {
                     ComboOutputTypes ot = (ComboOutputTypes)comboOutput1Type.SelectedItem;
-                    WriteValue(ot.Type, PiterflowDevice_ParamsDescr.Param.tPublicType.F1Type);
+                    WriteValue(ot.Type, BrilatoDevice_ParamsDescr.Param.tPublicType.F1Type);
                 }
             }
             catch (Exception ex)
@@ -308,7 +308,7 @@ namespace GalvoVio
                 if (comboOutput2Type.SelectedItem != null)
                 {
                     ComboOutputTypes ot = (ComboOutputTypes)comboOutput2Type.SelectedItem;
-                    WriteValue(ot.Type, PiterflowDevice_ParamsDescr.Param.tPublicType.F2Type);
+                    WriteValue(ot.Type, BrilatoDevice_ParamsDescr.Param.tPublicType.F2Type);
                 }
             }
             catch (Exception ex)
@@ -317,19 +317,19 @@ namespace GalvoVio
             }
         }
 
-        private void WriteValue(object val, PiterflowDevice_ParamsDescr.Param.tPublicType param)
+        private void WriteValue(object val, BrilatoDevice_ParamsDescr.Param.tPublicType param)
         {
             if (_interParameters != null)
             {
-                PiterflowDevice_ParamsDescr.Param par = null;
-                par = _interParameters.MainManager.PiterflowDevice.Data.GetParam(param);
+                BrilatoDevice_ParamsDescr.Param par = null;
+                par = _interParameters.MainManager.BrilatoDevice.Data.GetParam(param);
 
                 // The same write-params instance is reused, so it is cleared first to carry only
                 // this one parameter.
                 _writeDataParams.Clear();
-                _writeDataParams.Params4Write.Add(new PiterflowDevice_WriteData(par, val));
+                _writeDataParams.Params4Write.Add(new BrilatoDevice_WriteData(par, val));
                 // Assigning Params4Write hands the prepared write to the device object.
-                _interParameters.MainManager.PiterflowDevice.Params4Write = _writeDataParams;
+                _interParameters.MainManager.BrilatoDevice.Params4Write = _writeDataParams;
             }
         }
 

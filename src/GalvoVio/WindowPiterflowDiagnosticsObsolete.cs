@@ -12,12 +12,12 @@ namespace GalvoVio
     public partial class WindowPiterflowDiagnosticsObsolete : Window
     {
         private bool _service;
-        private PiterflowDiagnosticsItem.PiterflowDiagnosticsObsoleteItem_Data _data;
+        private BrilatoDiagnosticsItem.BrilatoDiagnosticsObsoleteItem_Data _data;
 
         /// <summary>
         /// OK writes the checkbox states back into _data.Flags. Cancel leaves them as they were.
         /// </summary>
-        internal WindowPiterflowDiagnosticsObsolete(string title, bool service, PiterflowDiagnosticsItem.PiterflowDiagnosticsObsoleteItem_Data data)
+        internal WindowPiterflowDiagnosticsObsolete(string title, bool service, BrilatoDiagnosticsItem.BrilatoDiagnosticsObsoleteItem_Data data)
         {
             InitializeComponent();
             _data = data;
@@ -49,12 +49,12 @@ namespace GalvoVio
         {
             try
             {
-                checkDiagnMagnetEnable.IsChecked = ((_data.Flags & Piterflow.PiterflowDevice_Diagnostics.MG_WARNING) != 0 ||
-                                                    (_data.Flags & Piterflow.PiterflowDevice_Diagnostics.MG_ERROR) != 0);
-                checkDiagnNoLiquidEnable.IsChecked = ((_data.Flags & Piterflow.PiterflowDevice_Diagnostics.NO_WATER) != 0 ||
-                                                      (_data.Flags & Piterflow.PiterflowDevice_Diagnostics.DIRTY_WARNING) != 0 ||
-                                                      (_data.Flags & Piterflow.PiterflowDevice_Diagnostics.CONDUCTIVITY_ON) != 0 ||
-                                                      (_data.Flags & Piterflow.PiterflowDevice_Diagnostics.ALGO_TEST_WATER) != 0);
+                checkDiagnMagnetEnable.IsChecked = ((_data.Flags & Brilato.BrilatoDevice_Diagnostics.MG_WARNING) != 0 ||
+                                                    (_data.Flags & Brilato.BrilatoDevice_Diagnostics.MG_ERROR) != 0);
+                checkDiagnNoLiquidEnable.IsChecked = ((_data.Flags & Brilato.BrilatoDevice_Diagnostics.NO_WATER) != 0 ||
+                                                      (_data.Flags & Brilato.BrilatoDevice_Diagnostics.DIRTY_WARNING) != 0 ||
+                                                      (_data.Flags & Brilato.BrilatoDevice_Diagnostics.CONDUCTIVITY_ON) != 0 ||
+                                                      (_data.Flags & Brilato.BrilatoDevice_Diagnostics.ALGO_TEST_WATER) != 0);
                 checkDiagnMagnetEnable.IsEnabled = _service;
                 checkDiagnNoLiquidEnable.IsEnabled = _service;
             }
@@ -77,28 +77,28 @@ namespace GalvoVio
                 // unchecked.
                 if (checkDiagnMagnetEnable.IsChecked == true && true == checkDiagnMagnetEnable.IsChecked)
                 {
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.MG_WARNING;
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.MG_ERROR;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.MG_WARNING;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.MG_ERROR;
                 }
                 else
                 {
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.MG_WARNING;
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.MG_ERROR;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.MG_WARNING;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.MG_ERROR;
                 }
 
                 if (checkDiagnNoLiquidEnable.IsChecked == true && true == checkDiagnNoLiquidEnable.IsChecked)
                 {
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.NO_WATER;
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.DIRTY_WARNING;
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.CONDUCTIVITY_ON;
-                    _data.Flags |= Piterflow.PiterflowDevice_Diagnostics.ALGO_TEST_WATER;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.NO_WATER;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.DIRTY_WARNING;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.CONDUCTIVITY_ON;
+                    _data.Flags |= Brilato.BrilatoDevice_Diagnostics.ALGO_TEST_WATER;
                 }
                 else
                 {
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.NO_WATER;
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.DIRTY_WARNING;
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.CONDUCTIVITY_ON;
-                    _data.Flags &= ~Piterflow.PiterflowDevice_Diagnostics.ALGO_TEST_WATER;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.NO_WATER;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.DIRTY_WARNING;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.CONDUCTIVITY_ON;
+                    _data.Flags &= ~Brilato.BrilatoDevice_Diagnostics.ALGO_TEST_WATER;
                 }
             }
             catch (Exception ex)

@@ -14,11 +14,7 @@ using GalvoVio.Brilato;
 
 using CommonNamespace;
 
-using Communications_DirectCom = Communications.DirectCom;
-using Communications_ModemCom = Communications.ModemCom;
-using Communications_IpNetCom = Communications.IpNetCom;
 using CommunicationParams = Communications.CommunicationParams;
-using CommunicationsConst = Communications.CommunicationsConst;
 
 namespace GalvoVio
 {
@@ -36,7 +32,7 @@ namespace GalvoVio
         #region Data members
 
         private AppSettings _appSettingsSaved;
-        private List<PiterflowDevice_CustomParam> _customParams;
+        private List<BrilatoDevice_CustomParam> _customParams;
 
         private AppSettings _appSettings;
 
@@ -62,7 +58,7 @@ namespace GalvoVio
 
             this._etalonFlowChannels = new Controls.FrequencymeterProperties[AppSettings_EtalonFlow.MAX_FREQUENCYMETERS_CNT];
 
-            this._customParams = PiterflowDevice_CustomParamsProvider.Get().CustomParams;
+            this._customParams = BrilatoDevice_CustomParamsProvider.Get().CustomParams;
 
             // InitializeComponent must run before InitControls, because the subband controls used
             // there are the GroupBox contents created by the XAML.

@@ -9,6 +9,7 @@ using System.Drawing.Text;
 using GalvoVio.Brilato;
 
 using CommonNamespace;
+using OscillNamespace_MultyLine;
 
 namespace OscillNamespace
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Drawing;
 using System.Drawing.Design;
+using OscillNamespace_MultyLine;
 
 namespace OscillNamespace
 {
@@ -20,10 +21,11 @@ namespace OscillNamespace
         public string m_headertext;
 
         /// <summary>
-        /// One curve per side. SetDefaults writes into existing elements, so every slot must
-        /// already hold an object before it runs.
+        /// Six curves on the left (the raw-data windows draw six there) and one on the right.
+        /// SetDefaults writes into existing elements, so every slot must already hold an object
+        /// before it runs.
         /// </summary>
-        public CurveDataProperties[] PropL = new CurveDataProperties[1];
+        public CurveDataProperties[] PropL = new CurveDataProperties[6];
         public CurveDataProperties[] PropR = new CurveDataProperties[1];
 
 		/// <summary>
@@ -49,8 +51,8 @@ namespace OscillNamespace
         /// </summary>
         public void SetDefaults()
         {
-            // Colours go out in order across PropL then PropR. With one curve per side, the left
-            // curve is Red and the right is Pink; a seventh curve onward gets Yellow.
+            // Colours go out in order across PropL then PropR. The six left curves take the six
+            // colours, so the right curve gets Yellow, as does any seventh curve onward.
             Color[] c = { Color.Red, Color.Pink, Color.Green, Color.GreenYellow, Color.Yellow, Color.Purple };
             int i = 0;
             m_leftvisible = true;

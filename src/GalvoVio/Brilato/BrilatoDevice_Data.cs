@@ -182,7 +182,7 @@ namespace GalvoVio.Brilato
                     {
                         // Non-T3 models need software version 780 or later to gain key and button
                         // access. T3 gains only button access, on any version.
-                        if (devtype != BrilatoDevice_Version.PIPE_DEVICE_TYPE_T3)
+                        if (devtype != (ushort)BrilatoDevice_Version.tDeviceType.BRILATO_T3)
                         {
                             if (softver < 780)
                             {
@@ -280,7 +280,7 @@ namespace GalvoVio.Brilato
             }
 
             // T3 overrides replace Access outright, whatever the first stage set.
-            if (devtype == BrilatoDevice_Version.PIPE_DEVICE_TYPE_T3)
+            if (devtype == (ushort)BrilatoDevice_Version.tDeviceType.BRILATO_T3)
             {
                 switch (param.PublicType)
                 {
@@ -367,13 +367,13 @@ namespace GalvoVio.Brilato
             }
 
             // Runs last, so the strip sees the access produced by all earlier stages.
-            if (devtype == BrilatoDevice_Version.PIPE_DEVICE_TYPE_T3)
+            if (devtype == (ushort)BrilatoDevice_Version.tDeviceType.BRILATO_T3)
             {
                 if (softverint >= 512)
                 {
                     // From internal version 512, any writable T3 parameter loses its key-access
                     // bit and keeps its other bits. Read-only parameters are untouched.
-                    if ((param.Access != BrilatoDevice_ParamsDescr.Param.tAccess.readonlyaccess) && ((param.Access & BrilatoDevice_ParamsDescr.Param.tAccess.keyaccess) != BrilatoDevice_ParamsDescr.Param.tAccess.none))
+                    if ((param.Access != BrilatoDevice_ParamsDescr.Param.tAccess.readonlyaccess) && ((param.Access & BrilatoDevice_ParamsDescr.Param.tAccess.keyaccess) != BrilatoDevice_ParamsDescr.Param.tAccess.freeaccess))
                     {
                         param.Access &= ~BrilatoDevice_ParamsDescr.Param.tAccess.keyaccess;
                     }

@@ -6,7 +6,7 @@ namespace GalvoVio.DB {
     /// Plain holder of date and time fields. Nothing checks their ranges, so any values print as
     /// given.
     /// </summary>
-    public class DBFlowmeterDate 
+    public class DBDate 
     {
         public int Day;
         public int Month;
@@ -15,11 +15,11 @@ namespace GalvoVio.DB {
         public int Minute;
         public int Second;
 
-        public DBFlowmeterDate()
+        public DBDate()
         {
         }
 
-        internal DBFlowmeterDate(int year, int month, int day, int hour, int minute, int second)
+        internal DBDate(int year, int month, int day, int hour, int minute, int second)
         {
             Year = year;
             Month = month;
@@ -50,6 +50,36 @@ namespace GalvoVio.DB {
             this.Hour   = dt.Hour;
             this.Minute = dt.Minute;
             this.Second = dt.Second;
+        }
+
+        /// <summary>
+        /// Reads the text of a date column. Empty text (a NULL column) and text that is no date,
+        /// such as the zero date "0000-00-00 00:00:00", give a cleared date.
+        /// </summary>
+        public static DBDate StringToDate(string str)
+        {
+            DateTime dt;
+            DBDate date = new DBDate();
+
+            if (DateTime.TryParse(str, out dt))
+            {
+                date.FromdateTime(dt);
+            }
+            return date;
+        }
+
+        /// <summary>
+        /// Text for a date column: "2007-03-05 09:04:00"; a cleared date gives "0000-00-00 00:00:00".
+        /// </summary>
+        public static string DateToString(DBDate date)
+        {
+            return
+                date.Year.ToString("D4") + '-' +
+                date.Month.ToString("D2") + '-' +
+                date.Day.ToString("D2") + ' ' +
+                date.Hour.ToString("D2") + ':' +
+                date.Minute.ToString("D2") + ':' +
+                date.Second.ToString("D2");
         }
 
         public override string ToString()

@@ -57,7 +57,7 @@ namespace GalvoVio.Presets
             List<DefaultParams> dpa = new List<DefaultParams>();
             // Progress and per-cell errors go to the monitor only when the service log is on and a
             // window is given; otherwise bad rows are dropped without notice.
-            bool logging = Source.DataExchanger.Get().EnableServiceLog;
+            bool logging = GalvoVio.DataExchanger.Get().EnableServiceLog;
             // Numeric cells use a decimal comma, which is swapped for the current culture's
             // separator. That way float.Parse reads "12,5" as 12.5 under both en-US and ru-RU.
             string separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using CommonNamespace;
-using GalvoVio.Brilato.BrilatoDevice;
+using static GalvoVio.Brilato.BrilatoDevice;
 
 namespace GalvoVio.Source
 {

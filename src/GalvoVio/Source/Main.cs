@@ -5,8 +5,7 @@ using System.Windows;
 using System.Globalization;
 
 using GalvoVio.Brilato;
-using GalvoVio.Converters;
-using PiterflowDiagnosticsItem;
+using static GalvoVio.BrilatoDiagnosticsItem;
 
 using CommonNamespace;
 
@@ -22,7 +21,7 @@ namespace GalvoVio.Source
         private MainManager _mainManager;
         private AutorizationClass _auth;
         private AuthorizationKeySettings _authSettings;
-        private PiterflowDevice.PiterflowDevice_WriteDataParams _writeDataParams;
+        private BrilatoDevice.BrilatoDevice_WriteDataParams _writeDataParams;
 
         internal MainManager MainManager
         {
@@ -32,7 +31,7 @@ namespace GalvoVio.Source
         public Main(MainWindow mainWnd, AppSettings appSettings, bool initialize)
         {
             _mainWnd = mainWnd;
-            _writeDataParams = new PiterflowDevice.PiterflowDevice_WriteDataParams();
+            _writeDataParams = new BrilatoDevice.BrilatoDevice_WriteDataParams();
             _mainManager = new MainManager(_mainWnd, appSettings);
 
             _mainManager.OnInformation(ILoggerDescription.ExceptionSource.CommonFunctions, String.Format("Trying to read server key params from {0}", _authSettingsPath));
@@ -112,7 +111,7 @@ namespace GalvoVio.Source
             string errortext = "";
             // The length is passed as a byte, so only 0..255 arrives unchanged; 300 would arrive
             // as 44. The technological flag is derived from the device type.
-            result = _auth.CryptAutorizationData(PiterflowDevice_Version.IsTechnologicalFlowmeter(devtype), array, (byte)length,
+            result = _auth.CryptAutorizationData(BrilatoDevice_Version.IsTechnologicalFlowmeter(devtype), array, (byte)length,
                 devtype, serial, ref errortext);
             strerror.Value = errortext;
 
@@ -126,15 +125,15 @@ namespace GalvoVio.Source
                                 MessageBoxButton.YesNo,
                                 MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                MainManager.PiterflowDevice.StrUserPassword = "";
-                PiterflowDevice_ParamsDescr.Param prm = null;
-                prm = MainManager.PiterflowDevice.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.AccessLevel);
+                MainManager.BrilatoDevice.StrUserPassword = "";
+                BrilatoDevice_ParamsDescr.Param prm = null;
+                prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.AccessLevel);
                 // _writeDataParams is shared by every method here. Clear drops entries queued
                 // earlier, so the device gets only this one parameter.
                 _writeDataParams.Clear();
                 // The cast makes the access level go out as a 16-bit zero.
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, (UInt16)0));
-                MainManager.PiterflowDevice.Params4Write = _writeDataParams;
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, (UInt16)0));
+                MainManager.BrilatoDevice.Params4Write = _writeDataParams;
             }
         }
 
@@ -166,8 +165,8 @@ namespace GalvoVio.Source
                 // entry, which equals the first.
                 if (pswd[0].Equals(pswd[1]))
                 {
-                    PiterflowDevice_ParamsDescr.Param prm = null;
-                    prm = MainManager.PiterflowDevice.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.UserPassword);
+                    BrilatoDevice_ParamsDescr.Param prm = null;
+                    prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.UserPassword);
                     // The buffer is sized to the parameter, so the ASCII bytes are cut or
                     // zero-padded to fit. For a length of 8, "abc" becomes 61 62 63 00 00 00 00
                     // 00, and a 10-character password keeps its first 8 bytes. ASCII encoding
@@ -183,8 +182,8 @@ namespace GalvoVio.Source
                         Array.Copy(b, 0, bt, 0, b.Length);
                     }
                     _writeDataParams.Clear();
-                    _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, bt));
-                    MainManager.PiterflowDevice.Params4Write = _writeDataParams;
+                    _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, bt));
+                    MainManager.BrilatoDevice.Params4Write = _writeDataParams;
                 }
                 else
                 {
@@ -203,23 +202,23 @@ namespace GalvoVio.Source
                                 MessageBoxButton.YesNo,
                                 MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                MainManager.PiterflowDevice.StrUserPassword = "";
-                PiterflowDevice_ParamsDescr.Param prm = null;
-                prm = MainManager.PiterflowDevice.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.BatteryCapacitySetCmd);
+                MainManager.BrilatoDevice.StrUserPassword = "";
+                BrilatoDevice_ParamsDescr.Param prm = null;
+                prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.BatteryCapacitySetCmd);
                 _writeDataParams.Clear();
                 // The battery capacity command is sent as the 16-bit value 1.
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, (UInt16)1));
-                MainManager.PiterflowDevice.Params4Write = _writeDataParams;
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, (UInt16)1));
+                MainManager.BrilatoDevice.Params4Write = _writeDataParams;
             }
         }
 
         internal void DiagnosticsSystemSetup(bool advanced)
         {
-            PiterflowDevice device = this.MainManager.PiterflowDevice;
-            PiterflowDevice_Version.tGeneration ver = device.Data.Version.GetGeneration();
-            // This relies on the enum order: generations above Obsolete use the per-output masks,
-            // and Obsolete or lower use the single flags word.
-            if (ver > PiterflowDevice_Version.tGeneration.Obsolete)
+            BrilatoDevice device = this.MainManager.BrilatoDevice;
+            BrilatoDevice_Version.tGeneration ver = device.Data.Version.GetGeneration();
+            // This relies on the enum order: generations above R7GENERATION_1 use the per-output masks,
+            // and R7GENERATION_1 or lower use the single flags word.
+            if (ver > BrilatoDevice_Version.tGeneration.R7GENERATION_1)
             {
                 DiagnosticsSystemSetupActual();
             }
@@ -231,11 +230,11 @@ namespace GalvoVio.Source
         internal void DiagnosticsSystemSetupActual()
         {
             bool bService = false;
-            PiterflowDevice_ParamsDescr.Param prm;
-            PiterflowDevice device = this.MainManager.PiterflowDevice;
+            BrilatoDevice_ParamsDescr.Param prm;
+            BrilatoDevice device = this.MainManager.BrilatoDevice;
 
-            PiterflowDiagnosticsItem_Data namurdatabefore = new PiterflowDiagnosticsItem_Data();
-            PiterflowDiagnosticsItem_Data namurdataafter = new PiterflowDiagnosticsItem_Data();
+            BrilatoDiagnosticsItem_Data namurdatabefore = new BrilatoDiagnosticsItem_Data();
+            BrilatoDiagnosticsItem_Data namurdataafter = new BrilatoDiagnosticsItem_Data();
             // Before and after start equal. The dialog edits only namurdataafter, and the
             // differences decide which masks are written.
             namurdatabefore.NamurCfg_Off = namurdataafter.NamurCfg_Off = device.GetNamurmask_Off();
@@ -264,18 +263,18 @@ namespace GalvoVio.Source
 
             if (namurdatabefore.NamurCfg_Off != namurdataafter.NamurCfg_Off)
             {
-                prm = device.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOff);
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, namurdataafter.NamurCfg_Off));
+                prm = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOff);
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, namurdataafter.NamurCfg_Off));
             }
             if (namurdatabefore.NamurCfg_F1 != namurdataafter.NamurCfg_F1)
             {
-                prm = device.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF1);
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, namurdataafter.NamurCfg_F1));
+                prm = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF1);
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, namurdataafter.NamurCfg_F1));
             }
             if (namurdatabefore.NamurCfg_F2 != namurdataafter.NamurCfg_F2)
             {
-                prm = device.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF2);
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, namurdataafter.NamurCfg_F2));
+                prm = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticsMaskOutputF2);
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, namurdataafter.NamurCfg_F2));
             }
 
             // Params4Write is assigned only when a mask changed, so closing the dialog without
@@ -288,15 +287,15 @@ namespace GalvoVio.Source
         internal void DiagnosticsSystemSetupObsolette(bool advanced)
         {
             bool bService = false;
-            PiterflowDevice_ParamsDescr.Param prm;
-            PiterflowDevice device = this.MainManager.PiterflowDevice;
+            BrilatoDevice_ParamsDescr.Param prm;
+            BrilatoDevice device = this.MainManager.BrilatoDevice;
 
-            PiterflowDiagnosticsObsoleteItem_Data namurdatabefore = new PiterflowDiagnosticsObsoleteItem_Data();
-            PiterflowDiagnosticsObsoleteItem_Data namurdataafter = new PiterflowDiagnosticsObsoleteItem_Data();
+            BrilatoDiagnosticsObsoleteItem_Data namurdatabefore = new BrilatoDiagnosticsObsoleteItem_Data();
+            BrilatoDiagnosticsObsoleteItem_Data namurdataafter = new BrilatoDiagnosticsObsoleteItem_Data();
             namurdatabefore.Flags = namurdataafter.Flags = device.GetTestFlags();
             bService = IsService();
             // Service mode is forced on from software version 924 for these two device types:
-            // always for 5902, and for 5889 only when IsPiterflowPRO is true.
+            // always for 5902, and for 5889 only when IsBrilatoPRO is true.
             if (!bService)
             {
                 ushort deviceType = device.Data.Version.DeviceType;
@@ -308,7 +307,7 @@ namespace GalvoVio.Source
                         {
                             bService = true;
                         }
-                        else if (device.Data.Version.DeviceType == 5889 && device.Data.IsPiterflowPRO())
+                        else if (device.Data.Version.DeviceType == 5889 && device.Data.IsBrilatoPRO())
                         {
                             bService = true;
                         }
@@ -318,7 +317,7 @@ namespace GalvoVio.Source
             string pageTitle = StringProvider.GetString("DiagnosticsSetup");
             if (advanced)
             {
-                WindowPiterflowDiagnosticsObsoleteAdvanced wnd = new WindowPiterflowDiagnosticsObsoleteAdvanced(pageTitle, bService, namurdataafter);
+                WindowBrilatoDiagnosticsObsoleteAdvanced wnd = new WindowBrilatoDiagnosticsObsoleteAdvanced(pageTitle, bService, namurdataafter);
                 if (wnd != null)
                 {
                     try
@@ -359,8 +358,8 @@ namespace GalvoVio.Source
             _writeDataParams.Clear();
             if (namurdatabefore.Flags != namurdataafter.Flags)
             {
-                prm = device.Data.GetParam(PiterflowDevice_ParamsDescr.Param.tPublicType.DiagnosticFlags);
-                _writeDataParams.Params4Write.Add(new PiterflowDevice.PiterflowDevice_WriteData(prm, namurdataafter.Flags));
+                prm = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticFlags);
+                _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, namurdataafter.Flags));
             }
 
             if (_writeDataParams.Params4Write.Count > 0)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Diagnostics;
-using GalvoVio.Communications;
+using Communications;
 using System.Reflection;
 using System.Threading;
 using GalvoVio.Frequencymeter;
@@ -591,7 +591,7 @@ namespace GalvoVio.Source
                         _communicationChannel.Params.ComParity = Parity.Odd;
                     }
 
-                    if (_communicationChannel.Connect() == CommunicationChannel.tStatus.OK)
+                    if (_communicationChannel.Connect() == ILoggerDescription.TypeError.no_error)
                     {
                         OnConnectionsStatusChanged(ILoggerDescription.ConnectionStatus.connected);
                         retVal = true;
@@ -636,7 +636,7 @@ namespace GalvoVio.Source
                 lock (ExchangeSync)
                 {
                     plcError = _brilatoDevice.WorkLoop();
-                    if (plcError != ILoggerDescription.TypeError.ok_noerror)
+                    if (plcError != ILoggerDescription.TypeError.no_error)
                     {
                         #region Connection status logging
                         if (plcError == ILoggerDescription.TypeError.timeout_error)

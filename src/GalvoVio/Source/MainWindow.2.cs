@@ -1,4 +1,4 @@
-namespace GalvoVio.Source
+namespace GalvoVio
 {
     public partial class MainWindow
     {
