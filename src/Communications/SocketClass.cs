@@ -33,25 +33,6 @@ namespace Communications
             _logger = null;
         }
 
-        internal string GetMethodName(System.Reflection.MethodBase b)
-        {
-            // Same prefix as CommPortClassDotNet: "SocketClass : OpenSocket(...) (127.0.0.1:502) : ".
-            int pos, pos1, pos2;
-            string result = b.ToString();
-            pos = result.IndexOf(" ");
-            if (pos != -1)
-                result = result.Remove(0, pos + 1);
-            pos1 = result.IndexOf("(");
-            pos2 = result.IndexOf(")");
-            if ((pos1 != -1) && (pos2 != -1) && (pos2 > pos1))
-            {
-                result = result.Remove(pos1 + 1, pos2 - pos1 - 1);
-                if (pos2 - pos1 > 1)
-                    result = result.Insert(pos1 + 1, "...");
-            }
-            return this.GetType().Name + " : " + result + " (" + _name + ") : ";
-        }
-
         internal string GetStrLastError()
         {
             // Returns the stored message once. After that it returns the localized
@@ -66,10 +47,14 @@ namespace Communications
             _logger = logger;
         }
 
+        /// <summary>
+        /// Logs with the same prefix as CommPortClassDotNet: "SocketClass : OpenSocket(...) (127.0.0.1:502) : ".
+        /// </summary>
         internal void NotifyException(String method, String exception)
         {
             if (_logger != null)
-                _logger.OnException(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel, method + exception);
+                _logger.OnException(CommonNamespace.ILoggerDescription.ExceptionSource.CommunicationChannel,
+                    String.Format("{0} : {1}(...) ({2}) : {3}", this.GetType().Name, method, _name, exception));
         }
 
         internal bool IsOpen()
@@ -97,7 +82,7 @@ namespace Communications
             }
             catch (System.Exception exc)
             {
-                NotifyException(GetMethodName(System.Reflection.MethodBase.GetCurrentMethod()), exc.Message);
+                NotifyException("OpenSocket", exc.Message);
                 _strLastError = exc.Message;
                 res = CommonNamespace.ILoggerDescription.TypeError.commerror_error;
                 if (socket != null)
@@ -125,7 +110,7 @@ namespace Communications
             }
             catch (System.Exception exc)
             {
-                NotifyException(GetMethodName(System.Reflection.MethodBase.GetCurrentMethod()), exc.Message);
+                NotifyException("CloseSocket", exc.Message);
                 _strLastError = exc.Message;
                 res = CommonNamespace.ILoggerDescription.TypeError.commerror_error;
             }
@@ -151,7 +136,7 @@ namespace Communications
             }
             catch (System.Exception exc)
             {
-                NotifyException(GetMethodName(System.Reflection.MethodBase.GetCurrentMethod()), exc.Message);
+                NotifyException("WriteData", exc.Message);
                 _strLastError = exc.Message;
                 res = CommonNamespace.ILoggerDescription.TypeError.commerror_error;
             }
@@ -205,7 +190,7 @@ namespace Communications
             }
             catch (System.Exception exc)
             {
-                NotifyException(GetMethodName(System.Reflection.MethodBase.GetCurrentMethod()), exc.Message);
+                NotifyException("ReadAnyData", exc.Message);
                 _strLastError = exc.Message;
                 res = CommonNamespace.ILoggerDescription.TypeError.commerror_error;
             }

@@ -1,5 +1,3 @@
-// Stand-in written from its callers in WindowCategoriesExtraRawData.xaml.cs: the extra raw-data
-// window's saved view settings.
 using System;
 using System.Windows;
 

@@ -1,5 +1,3 @@
-// Stand-in written from its callers in WindowCategoriesRawData.cs: the raw-data window's saved
-// filter and view settings and its graph settings.
 using System;
 using System.Windows;
 

@@ -1,6 +1,3 @@
-// Stand-in written from its callers in WindowCategoriesRawData.cs: one analysed raw-data sample
-// and the ring buffer the window keeps them in (same API as
-// BrilatoDevice_HistoryParams_DataPointArray).
 using System;
 using CommonNamespace;
 
@@ -10,7 +7,7 @@ namespace GalvoVio
     /// One sample of the raw-data window: the ADC delta and the filter outputs that
     /// RawDataAnalyser hands to its tick callback, plus the graph marks.
     /// </summary>
-    class RawDataSample
+    class RawDataSample : IRawSample<RawDataSample>
     {
         public int ADCdelta;
         public int AverageFiltered;
@@ -37,20 +34,32 @@ namespace GalvoVio
         }
     }
 
+    class RawData_DataPointArray : RawSampleArray<RawDataSample>
+    {
+    }
+
+    /// <summary>
+    /// A sample that the ring buffer copies into its own slots.
+    /// </summary>
+    interface IRawSample<T>
+    {
+        void CopyFrom(T src);
+    }
+
     /// <summary>
     /// Ring buffer of samples: m_index is the next slot to write, m_length the number of filled
     /// slots, and m_loop is set once a write has overwritten old data.
     /// </summary>
-    class RawData_DataPointArray
+    class RawSampleArray<T> where T : class, IRawSample<T>, new()
     {
-        RawDataSample[] m_array;
+        T[] m_array;
         int m_length;
         int m_index;
         int m_loop;
 
         private Object _sync = new Object();
 
-        public RawData_DataPointArray()
+        public RawSampleArray()
         {
             Alloc(100);
         }
@@ -61,25 +70,25 @@ namespace GalvoVio
         /// </summary>
         public void Alloc(int points)
         {
-            RawDataSample[] newArray;
+            T[] newArray;
             lock (_sync)
             {
                 if (m_array == null)
                 {
-                    m_array = new RawDataSample[points];
+                    m_array = new T[points];
                     for (int i = 0; i < points; i++)
                     {
-                        m_array[i] = new RawDataSample();
+                        m_array[i] = new T();
                     }
                     m_length = 0;
                     m_index = 0;
                 }
                 else if (points > m_array.Length)
                 {
-                    newArray = new RawDataSample[points];
+                    newArray = new T[points];
                     for (int i = 0; i < points; i++)
                     {
-                        newArray[i] = new RawDataSample();
+                        newArray[i] = new T();
                         if (i < m_length)
                         {
                             newArray[i].CopyFrom(m_array[i]);
@@ -103,7 +112,7 @@ namespace GalvoVio
         /// <summary>
         /// Copies val into the next slot, so the caller may reuse its object.
         /// </summary>
-        public void Add(RawDataSample val)
+        public void Add(T val)
         {
             lock (_sync)
             {
@@ -146,9 +155,9 @@ namespace GalvoVio
         /// <summary>
         /// i counts from the oldest sample; null when i is not below the count.
         /// </summary>
-        public RawDataSample GetAt(int i)
+        public T GetAt(int i)
         {
-            RawDataSample ret = null;
+            T ret = null;
             lock (_sync)
             {
                 if (i < m_length)

@@ -1,6 +1,0 @@
-namespace GalvoVio
-{
-    public partial class MainWindow
-    {
-    }
-}
