@@ -75,7 +75,7 @@ namespace Communications
 
         /// <summary>
         /// Defaults to a direct COM link with Modbus RTU, 19200 baud, 8 data bits, no parity, one
-        /// stop bit and no handshake, as CommunicationSettings does.
+        /// stop bit and no handshake.
         /// </summary>
         public CommunicationParams()
         {

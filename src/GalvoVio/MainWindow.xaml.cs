@@ -1654,7 +1654,8 @@ namespace GalvoVio {
         }
         private delegate bool FindElectronicKeyDelegate( bool findTech );
 
-        // Result of FindElectronicKey(true), kept until the next connection.
+        // Result of the key search for the connected device's kind (the technological key for a
+        // technological flowmeter, as CryptOnElectronicKey uses it), kept until the next connection.
         private volatile bool _findElectronicKeyTechnologicalFlowmeterChecked = false;
         private volatile bool _findElectronicKeyTechnologicalFlowmeterAnswer = false;
         internal bool FindElectronicKeyTechnologicalFlowmeterChecked {
@@ -1664,7 +1665,8 @@ namespace GalvoVio {
             get { return _findElectronicKeyTechnologicalFlowmeterAnswer; }
         }
         internal void FindElectronicKeyTechnologicalFlowmeter() {
-            _findElectronicKeyTechnologicalFlowmeterAnswer = FindElectronicKey( true );
+            ushort devtype = _main.MainManager.BrilatoDevice.GetDeviceType();
+            _findElectronicKeyTechnologicalFlowmeterAnswer = FindElectronicKey( BrilatoDevice_Version.IsTechnologicalFlowmeter( devtype ) );
             _findElectronicKeyTechnologicalFlowmeterChecked = true;
         }
 

@@ -142,26 +142,6 @@ namespace DeviceStandIn
         {
             used = 0;
 
-            // Modbus ASCII: ':' hex characters CR LF, the last byte an LRC.
-            if (count > 0 && buf[0] == (byte)':')
-            {
-                for (int i = 1; i + 1 < count; i++)
-                {
-                    if (buf[i] == 0x0D && buf[i + 1] == 0x0A)
-                    {
-                        used = i + 2;
-                        int n = (i - 1) / 2;
-                        byte[] bin = new byte[n];
-                        for (int k = 0; k < n; k++)
-                            bin[k] = (byte)((HexValue(buf[1 + k * 2]) << 4) | HexValue(buf[2 + k * 2]));
-                        if (n < 3 || Lrc(bin, n - 1) != bin[n - 1])
-                            return new byte[0];
-                        return ToAscii(_map.Process(bin, n - 1));
-                    }
-                }
-                return null;
-            }
-
             // RTU: the function code gives the length, the CRC16 (or the "ddd" CRC) closes it.
             int len = RegisterMap.RequestLength(buf, count);
             if (len > 0 && count >= len + 2)
@@ -198,6 +178,26 @@ namespace DeviceStandIn
                     frame[5] = (byte)reply.Length;
                     Array.Copy(reply, 0, frame, 6, reply.Length);
                     return frame;
+                }
+            }
+
+            // Modbus ASCII: ':' hex characters CR LF, the last byte an LRC. Tried last, since a
+            // Modbus TCP transaction id may start with the byte ':' too.
+            if (count > 0 && buf[0] == (byte)':')
+            {
+                for (int i = 1; i + 1 < count; i++)
+                {
+                    if (buf[i] == 0x0D && buf[i + 1] == 0x0A)
+                    {
+                        used = i + 2;
+                        int n = (i - 1) / 2;
+                        byte[] bin = new byte[n];
+                        for (int k = 0; k < n; k++)
+                            bin[k] = (byte)((HexValue(buf[1 + k * 2]) << 4) | HexValue(buf[2 + k * 2]));
+                        if (n < 3 || Lrc(bin, n - 1) != bin[n - 1])
+                            return new byte[0];
+                        return ToAscii(_map.Process(bin, n - 1));
+                    }
                 }
             }
             return null;

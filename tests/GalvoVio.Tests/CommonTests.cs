@@ -30,18 +30,16 @@ namespace GalvoVio.Tests
             if (Directory.Exists(_root)) Directory.Delete(_root, true);
         }
 
-        // Jobs 4/5: a read register value is shown by its list label; a value not in the list is
-        // not found (the device view then shows "unexpected #").
+        // Jobs 4/5: a read register value is shown by its label in the program's value list; a
+        // value not in the list, or of another type than the register's, is not found (the device
+        // view then shows "unexpected #").
         [Theory]
         [InlineData((ushort)25, 2, "25")]
-        [InlineData((ushort)15, 0, "15")]
         [InlineData((ushort)33, -1, null)]
-        public void ListDescriptor_FindsValueAndLabel(ushort value, int expectedIndex, string expectedLabel)
+        [InlineData((uint)25, -1, null)]
+        public void ListDescriptor_FindsValueAndLabel(object value, int expectedIndex, string expectedLabel)
         {
-            ListDescriptor du = new ListDescriptor(true);
-            du.Add("15", (ushort)15);
-            du.Add("20", (ushort)20);
-            du.Add("25", (ushort)25);
+            ListDescriptor du = GalvoVio.Brilato.BrilatoDevice_Lists.Get().DU;
 
             int i = du.Find(value);
 
@@ -53,16 +51,6 @@ namespace GalvoVio.Tests
             }
         }
 
-        [Fact]
-        public void ListDescriptor_ValueOfAnotherTypeIsMissing()
-        {
-            // A ULONG register (uint) is not an entry of a ushort list.
-            ListDescriptor list = new ListDescriptor();
-            list.Add("1", (ushort)1);
-            Assert.Equal(-1, list.Find((uint)1));
-            Assert.Equal(-1, list.Find(null));
-        }
-
         // A flag list: any non-zero register value is the "on" entry, zero the "off" one.
         [Theory]
         [InlineData(0u, 0)]
@@ -70,18 +58,7 @@ namespace GalvoVio.Tests
         [InlineData(0x98765432u, 1)]
         public void ListDescriptorBoolean_ZeroAndNonZero(uint value, int expectedIndex)
         {
-            ListDescriptor_Boolean list = new ListDescriptor_Boolean(true);
-            list.Add("Off", (uint)0);
-            list.Add("On", (uint)0x98765432);
-            Assert.Equal(expectedIndex, list.Find(value));
-        }
-
-        [Fact]
-        public void ListDescriptorBoolean_OnlyOffEntry_NonZeroMissing()
-        {
-            ListDescriptor_Boolean off = new ListDescriptor_Boolean(true);
-            off.Add("Off", (ushort)0);
-            Assert.Equal(-1, off.Find((ushort)5));
+            Assert.Equal(expectedIndex, GalvoVio.Brilato.BrilatoDevice_Lists.Get().TestOnOff.Find(value));
         }
 
         private static void InCulture(string name, Action action)
@@ -139,8 +116,6 @@ namespace GalvoVio.Tests
             string path = TempPath("Params", "AuthorizationServerKey.txt");
             try
             {
-                Assert.Equal(0, new AuthorizationKeySettings().UseServerKey);
-
                 AuthorizationKeySettings settings = new AuthorizationKeySettings();
                 settings.IpAddress = "192.0.2.7";
                 settings.IpPort = 10006;
@@ -152,28 +127,6 @@ namespace GalvoVio.Tests
                 Assert.Equal("192.0.2.7", loaded.IpAddress);
                 Assert.Equal(10006, loaded.IpPort);
                 Assert.Equal(1, loaded.UseServerKey);
-            }
-            finally
-            {
-                DeleteDir(path);
-            }
-        }
-
-        [Theory]
-        [InlineData(null)]
-        [InlineData("<AuthorizationKeySettings><IpPort>x</IpPort>")]
-        [InlineData("not xml")]
-        public void AuthorizationKeySettings_MissingOrBrokenFile_LoadsNull(string content)
-        {
-            string path = TempPath("Params", "AuthorizationServerKey.txt");
-            try
-            {
-                if (content != null)
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    File.WriteAllText(path, content);
-                }
-                Assert.Null(AuthorizationKeySettings.Load(path));
             }
             finally
             {

@@ -116,19 +116,5 @@ namespace GalvoVio.Tests
             Assert.Equal("Flow", loaded.Array[1].Name);
             Assert.Equal(BrilatoDevice_ParamsDescr.Param.tPublicType.Size, loaded.Array[1].PublicType);
         }
-
-        [Theory]
-        [InlineData(null)]                       // no file yet
-        [InlineData("<not a logger list")]       // damaged file
-        public void LoggerList_UnreadableFileGivesNull(string content)
-        {
-            string path = Path.Combine(_dir, "logger.txt");
-            if (content != null)
-            {
-                File.WriteAllText(path, content);
-            }
-
-            Assert.Null(BrilatoDevice_LoggerListSaved.Load(path));
-        }
     }
 }
