@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 using GalvoVio.DB;
 using Xunit;
@@ -113,6 +114,20 @@ namespace GalvoVio.Tests
             Assert.Equal(1, Convert.ToInt32(Query(db, "SELECT `verified` FROM `brilato`.`adevices` WHERE `serial`=@serial", serial)));
             Assert.NotEqual(DBNull.Value, Query(db, "SELECT `verify` FROM `brilato`.`adevices` WHERE `serial`=@serial", serial));
             Assert.NotEqual(DBNull.Value, Query(db, "SELECT `packed` FROM `brilato`.`adevices` WHERE `serial`=@serial", serial));
+        }
+
+        [Fact]
+        public void GroupWriteOptionsAreTheColumnEnumInOrder()
+        {
+            string err = "";
+            List<string> items = new List<string>();
+            DBFlowmeter db = OpenDb();
+
+            // As WindowGroupWrite.UpdateOneEnumDescriptor fills its interface combo; item 0 is the default.
+            Assert.Equal(DBFlowmeter.tCode.mysql_ok, db.GetEnumValues(db._brilatodatabase, db._adevices,
+                DBFlowmeter.StrDevicesColNames[(int)DBFlowmeter.tDevices.interface_e], items, ref err));
+
+            Assert.Equal(new[] { "", "ЛИН", "ТОКОВЫЙ", "RS-485" }, items);
         }
 
         [Fact]

@@ -3,7 +3,12 @@
 -- The program sends every value as text. Fractional readings are kept as that text, since
 -- FloatFormatter writes the decimal separator of the program's language ("25,50" under ru).
 -- Whole numbers it parses back are NOT NULL DEFAULT 0; dates are DATETIME, NULL when cleared.
--- hard_name and the *_e columns hold the option texts.
+-- hard_name, package and the *_e columns are ENUMs: the Group Write window reads their items
+-- (DBFlowmeter.GetEnumValues) as its option lists, item 0 being the default, so an item holds no
+-- quote or parenthesis. The items are the texts the code compares: ЛИН/ТОКОВЫЙ/RS-485 and ''
+-- (5901), T150/T90 and '' (5901), IP66..IP68 and T3..T6 (5901 Ex), a purpose containing ПРО,
+-- Ex, the T3 packages В/ВД/М/МД and ''. magnsys_e, manufacturer_e and stateregister_e name no
+-- options in the code and hold only ''.
 
 CREATE DATABASE IF NOT EXISTS `brilato` DEFAULT CHARACTER SET utf8mb4;
 USE `brilato`;
@@ -56,22 +61,22 @@ CREATE TABLE `adevices` (
   `protection`        INT NOT NULL DEFAULT 0,
   `electrode`         INT NOT NULL DEFAULT 0,
   `produced`          DATETIME NULL,
-  `hard_name`         VARCHAR(255) NOT NULL DEFAULT '',
+  `hard_name`         ENUM('RS','К','СВ','М','T3','T1') NOT NULL DEFAULT 'RS',
   `service`           INT UNSIGNED NOT NULL DEFAULT 0,
-  `joining_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `purpose_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `magnsys_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `modification_e`    VARCHAR(255) NOT NULL DEFAULT '',
-  `tempclass_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `pmax_e`            VARCHAR(255) NOT NULL DEFAULT '',
-  `protection_e`      VARCHAR(255) NOT NULL DEFAULT '',
-  `electrode_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `interface_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `manufacturer_e`    VARCHAR(255) NOT NULL DEFAULT '',
+  `joining_e`         ENUM('Сэндвич','Фланец','Муфта') NOT NULL DEFAULT 'Сэндвич',
+  `purpose_e`         ENUM('Обычный','ПРО','Ex') NOT NULL DEFAULT 'Обычный',
+  `magnsys_e`         ENUM('') NOT NULL DEFAULT '',
+  `modification_e`    ENUM('С индикатором','Без индикатора') NOT NULL DEFAULT 'С индикатором',
+  `tempclass_e`       ENUM('','T90','T150') NOT NULL DEFAULT '',
+  `pmax_e`            ENUM('>16','>25','>40') NOT NULL DEFAULT '>16',
+  `protection_e`      ENUM('IP66','IP67','IP68','T3','T4','T5','T6') NOT NULL DEFAULT 'IP66',
+  `electrode_e`       ENUM('Нерж. 316L','Ti','C276') NOT NULL DEFAULT 'Нерж. 316L',
+  `interface_e`       ENUM('','ЛИН','ТОКОВЫЙ','RS-485') NOT NULL DEFAULT '',
+  `manufacturer_e`    ENUM('') NOT NULL DEFAULT '',
   `length`            INT NOT NULL DEFAULT 0,
-  `stateregister_e`   VARCHAR(255) NOT NULL DEFAULT '',
+  `stateregister_e`   ENUM('') NOT NULL DEFAULT '',
   `rev_nonmetrologic` INT NOT NULL DEFAULT 0,
-  `package`           VARCHAR(255) NOT NULL DEFAULT '',
+  `package`           ENUM('','В','ВД','М','МД') NOT NULL DEFAULT '',
   PRIMARY KEY (`id`),
   KEY `serial` (`serial`)
 ) DEFAULT CHARSET=utf8mb4;
@@ -124,22 +129,22 @@ CREATE TABLE `ahistory` (
   `protection`        INT NOT NULL DEFAULT 0,
   `electrode`         INT NOT NULL DEFAULT 0,
   `produced`          DATETIME NULL,
-  `hard_name`         VARCHAR(255) NOT NULL DEFAULT '',
+  `hard_name`         ENUM('RS','К','СВ','М','T3','T1') NOT NULL DEFAULT 'RS',
   `service`           INT UNSIGNED NOT NULL DEFAULT 0,
-  `joining_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `purpose_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `magnsys_e`         VARCHAR(255) NOT NULL DEFAULT '',
-  `modification_e`    VARCHAR(255) NOT NULL DEFAULT '',
-  `tempclass_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `pmax_e`            VARCHAR(255) NOT NULL DEFAULT '',
-  `protection_e`      VARCHAR(255) NOT NULL DEFAULT '',
-  `electrode_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `interface_e`       VARCHAR(255) NOT NULL DEFAULT '',
-  `manufacturer_e`    VARCHAR(255) NOT NULL DEFAULT '',
+  `joining_e`         ENUM('Сэндвич','Фланец','Муфта') NOT NULL DEFAULT 'Сэндвич',
+  `purpose_e`         ENUM('Обычный','ПРО','Ex') NOT NULL DEFAULT 'Обычный',
+  `magnsys_e`         ENUM('') NOT NULL DEFAULT '',
+  `modification_e`    ENUM('С индикатором','Без индикатора') NOT NULL DEFAULT 'С индикатором',
+  `tempclass_e`       ENUM('','T90','T150') NOT NULL DEFAULT '',
+  `pmax_e`            ENUM('>16','>25','>40') NOT NULL DEFAULT '>16',
+  `protection_e`      ENUM('IP66','IP67','IP68','T3','T4','T5','T6') NOT NULL DEFAULT 'IP66',
+  `electrode_e`       ENUM('Нерж. 316L','Ti','C276') NOT NULL DEFAULT 'Нерж. 316L',
+  `interface_e`       ENUM('','ЛИН','ТОКОВЫЙ','RS-485') NOT NULL DEFAULT '',
+  `manufacturer_e`    ENUM('') NOT NULL DEFAULT '',
   `length`            INT NOT NULL DEFAULT 0,
-  `stateregister_e`   VARCHAR(255) NOT NULL DEFAULT '',
+  `stateregister_e`   ENUM('') NOT NULL DEFAULT '',
   `rev_nonmetrologic` INT NOT NULL DEFAULT 0,
-  `package`           VARCHAR(255) NOT NULL DEFAULT '',
+  `package`           ENUM('','В','ВД','М','МД') NOT NULL DEFAULT '',
   PRIMARY KEY (`id`),
   KEY `serial` (`serial`)
 ) DEFAULT CHARSET=utf8mb4;
