@@ -80,6 +80,7 @@ namespace GalvoVio {
                 }
 
                 Thread.CurrentThread.CurrentUICulture = value;
+                Thread.CurrentThread.CurrentCulture = value;
                 _language = value;
                 _strings = strings;
 
