@@ -904,9 +904,10 @@ namespace GalvoVio.Brilato
                             }
                         }
 
-                        // Logger addresses are rebuilt on every identification, so a changed
-                        // logger selection takes effect at the next connection.
+                        // Logger and custom-parameter addresses are rebuilt on every
+                        // identification, so a changed selection takes effect at the next connection.
                         FillLoggerParametersAddresses();
+                        FillDebugParametersAddresses();
 
                         // DontMakeConnection skips both the version read and the parameter read
                         // and goes straight to Monitoring.
@@ -1188,6 +1189,14 @@ namespace GalvoVio.Brilato
                     {
                         addrDiap.Add(new ModbusAddrDiap(0x233A, 0x2349));
                     }
+                }
+
+                // The chosen logger parameters and the custom ones marked Update, but for those
+                // suspended, are read every cycle as well.
+                addrDiap.AddRange(_loggerParamsAddresses);
+                if (!DataExchanger.Get().DontReadDebugParams)
+                {
+                    addrDiap.AddRange(_debugParamsAddressesUpdate.FindAll(d => !_debugParamsAddressesUpdateSuspend.Contains(d)));
                 }
 
                 // With DontReadCurrentParams set, the cycle has no ranges and ends at once. It
