@@ -57,11 +57,6 @@ namespace Communications
                     String.Format("{0} : {1}(...) ({2}) : {3}", this.GetType().Name, method, _name, exception));
         }
 
-        internal bool IsOpen()
-        {
-            return (_socket != null);
-        }
-
         /// <summary>
         /// Connects to ip:port (an address or a host name). An open connection is closed first.
         /// Returns commerror_error, with the reason in the last error, when the connection fails.

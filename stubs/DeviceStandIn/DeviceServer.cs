@@ -27,8 +27,6 @@ namespace DeviceStandIn
             _map = map;
         }
 
-        public RegisterMap Map { get { return _map; } }
-
         /// <summary>
         /// Port listened on; with port 0 given to Start, the free port the system chose.
         /// </summary>

@@ -14,6 +14,14 @@ namespace DeviceStandIn
         public const byte ILLEGAL_DATA_ADDRESS = 0x02;
         public const byte ILLEGAL_DATA_VALUE = 0x03;
 
+        /// <summary>
+        /// The access level (bit 0: user password given), the authorization array (16 password
+        /// bytes, then 4 of time) and the user password (8 bytes), as the parameter list places them.
+        /// </summary>
+        private const ushort ACCESS_LEVEL_ADDR = 200;
+        private const ushort AUTHORIZATION_ADDR = 201;
+        private const ushort USER_PASSWORD_ADDR = 220;
+
         private readonly Dictionary<ushort, ushort> _registers = new Dictionary<ushort, ushort>();
         private readonly Dictionary<uint, ushort> _fileRecords = new Dictionary<uint, ushort>();
         private readonly object _sync = new object();
@@ -82,15 +90,6 @@ namespace DeviceStandIn
                 _registers[addr] = value;
         }
 
-        /// <summary>
-        /// Throws KeyNotFoundException for an address that does not exist.
-        /// </summary>
-        public ushort GetRegister(ushort addr)
-        {
-            lock (_sync)
-                return _registers[addr];
-        }
-
         public void SetFileRecord(ushort file, ushort record, ushort value)
         {
             lock (_sync)
@@ -147,6 +146,23 @@ namespace DeviceStandIn
         }
 
         /// <summary>
+        /// The device's part of the user password: a write that covers the 16 password bytes of
+        /// the authorization array sets bit 0 of the access level when they hold the user password
+        /// followed by zeros. Anything else leaves the access level as it is; the electronic key's
+        /// bit (0x02) is never set.
+        /// </summary>
+        private void Authorize(int addr, int regs)
+        {
+            if (addr > AUTHORIZATION_ADDR || addr + regs < AUTHORIZATION_ADDR + 8 ||
+                !Exist(USER_PASSWORD_ADDR, 4) || !Exist(ACCESS_LEVEL_ADDR, 1))
+                return;
+            for (int i = 0; i < 8; i++)
+                if (_registers[(ushort)(AUTHORIZATION_ADDR + i)] != (i < 4 ? _registers[(ushort)(USER_PASSWORD_ADDR + i)] : 0))
+                    return;
+            _registers[ACCESS_LEVEL_ADDR] |= 1;
+        }
+
+        /// <summary>
         /// Answers one request (unit address and PDU, no checksum) with the reply in the same form.
         /// </summary>
         public byte[] Process(byte[] req, int count)
@@ -195,6 +211,7 @@ namespace DeviceStandIn
                                 return Exception(unit, func, ILLEGAL_DATA_ADDRESS);
                             for (int i = 0; i < regs; i++)
                                 _registers[(ushort)(addr + i)] = (ushort)Word(req, 7 + i * 2);
+                            Authorize(addr, regs);
                             PutWord(reply, addr);
                             PutWord(reply, regs);
                             break;
@@ -218,6 +235,7 @@ namespace DeviceStandIn
                                 return new byte[] { unit, (byte)(func | 0x80), 0x00, code, req[12], req[13] };
                             for (int i = 0; i < regsW; i++)
                                 _registers[(ushort)(addrW + i)] = (ushort)Word(req, 14 + i * 2);
+                            Authorize(addrW, regsW);
                             PutWord(reply, regsR * 2);
                             reply.Add(req[12]);
                             reply.Add(req[13]);

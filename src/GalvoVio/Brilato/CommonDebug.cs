@@ -3,7 +3,7 @@ using System;
 namespace DevelToolsNamespace
 {
     /// <summary>
-    /// Debug-build trace output used under #if DEBUG (no file of the first commit holds it).
+    /// Debug-build trace output used under #if DEBUG.
     /// </summary>
     static class CommonDebug
     {
