@@ -72,7 +72,7 @@ namespace CommonNamespace
             // The result is the two's complement of the byte sum, so the data plus the key sum to
             // 0 modulo 256. Example: 0x10 and 0x20 sum to 0x30, so the key is 0xD0.
             Byte Key = 0;
-            Int16 indexer = 0;
+            int indexer = 0;
             for (indexer = 0; indexer < length; indexer++)
                 Key = (Byte)(Key + Data[indexer]);
 
@@ -182,7 +182,7 @@ namespace CommonNamespace
             // 0xF0B8 residue.
             UInt16 CRC = CRC16_Pre;
 
-            for (UInt16 i = 0; i < length; i++)
+            for (int i = 0; i < length; i++)
             {
                 CRC = CRC16_Calc_Byte(Data[i], CRC);
             }
