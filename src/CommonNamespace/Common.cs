@@ -137,7 +137,7 @@ namespace CommonNamespace
             {
                 size = Marshal.SizeOf(structure.GetType());
                 pwrite = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(structure, pwrite, true);
+                Marshal.StructureToPtr(structure, pwrite, false);
                 Marshal.Copy(pwrite, buffer, offset, size);
                 Marshal.FreeHGlobal(pwrite);
                 outlength = size;
