@@ -218,6 +218,7 @@ namespace CommonNamespace.Controls
                     }
                 }
             }
+            base.OnTextChanged(e);
         }
     }
 }
