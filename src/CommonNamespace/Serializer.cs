@@ -24,7 +24,7 @@ namespace CommonNamespace
 
             try
             {
-                if (!Directory.Exists(dir))
+                if (dir != string.Empty && !Directory.Exists(dir))
                 {
                     Directory.CreateDirectory(dir);
                 }
