@@ -266,6 +266,7 @@ namespace Communications
                     // The native handle belonged to the closed stream, so it is dropped; OpenPort
                     // fetches a fresh one.
                     _unsafehandle = null;
+                    _msTimeout = -1;
                 }
             }
             catch (System.InvalidOperationException exc1)
