@@ -112,6 +112,13 @@ namespace Communications
                         if (_buf.TxBuffer[1] == 6)
                             needEchoCheck = false;
                         break;
+                    // The same holds for TCP and ASCII framing; byte 1 of the caller's payload is
+                    // the function code there.
+                    case CommunicationParams.tProtocol.modbustcp:
+                    case CommunicationParams.tProtocol.modbusascii:
+                        if (bufPar.TxBuffer[1] == 6)
+                            needEchoCheck = false;
+                        break;
                 }
 
                 b_has_timed_out = false;
