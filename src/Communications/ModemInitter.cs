@@ -375,8 +375,8 @@ namespace Communications
 
                     result = RecieveModemAnswerEx(FindModemCmd._atCmd, FindModemCmd._atCmdAns1, FindModemCmd._atCmdAns2, FindModemCmd._pause, ref is_quit);
 
-                    // Only a timeout moves on to the next attempt. Any other result, including
-                    // success, returns at once.
+                    // A timeout or an unexpected answer moves on to the next attempt. Any other
+                    // result, including success, returns at once.
                     switch (result)
                     {
                         case ILoggerDescription.TypeError.timeout_error:
@@ -386,7 +386,7 @@ namespace Communications
                             return result;
 
                         case ILoggerDescription.TypeError.commerror_error:
-                            return result;
+                            break;
 
                         default:
                             return result;
