@@ -1199,11 +1199,18 @@ namespace GalvoVio.Brilato
                     addrDiap.AddRange(_debugParamsAddressesUpdate.FindAll(d => !_debugParamsAddressesUpdateSuspend.Contains(d)));
                 }
 
-                // With DontReadCurrentParams set, the cycle has no ranges and ends at once. It
-                // still runs the update callback and the serial check.
+                // With DontReadCurrentParams set, the cycle reads no ranges but the ADC codes
+                // queue, if asked for. It still runs the update callback and the serial check.
                 if (DataExchanger.Get().DontReadCurrentParams)
                 {
                     addrDiap.Clear();
+                }
+
+                // The queue's count and codes, read while the raw-data windows or the debug
+                // window ask for them.
+                if (DataExchanger.Get().ReadT3ADCQueue)
+                {
+                    addrDiap.Add(new ModbusAddrDiap((UInt16)AdcCodesQueueAddr, (UInt16)(AdcCodesQueueAddr + AdcCodesQueueCnt * 2 - 1)));
                 }
 
                 RelocateAddressDiapasons(addrDiap, customize);
@@ -1327,12 +1334,13 @@ namespace GalvoVio.Brilato
 
                 lock (_rawAdcArray4Write.Sync)
                 {
-                    // A length above zero means codes were loaded, and every such pass calls
-                    // NewSession on the writer.
+                    // A length above zero means codes were loaded. They are handed to the writer
+                    // once, and the length is cleared so the next pass leaves its session running.
                     if (_rawAdcArray4Write.Length > 0)
                     {
                         _rawAdcWriter.NewSession(_rawAdcArray4Write);
                         _rawAdcWriter.GetLength();
+                        _rawAdcArray4Write.Length = 0;
                     }
                 }
 
@@ -4559,9 +4567,10 @@ namespace GalvoVio.Brilato
                     return false;
                 }
 
-                // The reply must carry delimiter 0x06 and address byte exactly 0x80.
+                // The reply must carry delimiter 0x06 and an address byte with the master bit 0x80
+                // set and the burst bit clear; the low bits echo the polling address.
                 if ((inputBuffer[offset + 0] != 0x06) ||
-                    (inputBuffer[offset + 1] != 0x80))
+                    ((inputBuffer[offset + 1] & 0xC0) != 0x80))
                 {
                     NotifyInformation(StringProvider.GetString("HartBytes01Mismatch"), logger);
                     return false;
