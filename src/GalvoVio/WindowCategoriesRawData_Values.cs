@@ -66,7 +66,7 @@ namespace GalvoVio
 
         /// <summary>
         /// Only grows. A request no larger than the current capacity does nothing, and on growth
-        /// the first m_length slots are copied by position while m_index is kept.
+        /// the stored samples are copied oldest-first and m_index is set just past the newest.
         /// </summary>
         public void Alloc(int points)
         {
@@ -91,10 +91,12 @@ namespace GalvoVio
                         newArray[i] = new T();
                         if (i < m_length)
                         {
-                            newArray[i].CopyFrom(m_array[i]);
+                            newArray[i].CopyFrom(m_array[m_loop == 0 ? i : (m_index + i) % m_length]);
                         }
                     }
                     m_array = newArray;
+                    m_index = m_length;
+                    m_loop = 0;
                 }
             }
         }

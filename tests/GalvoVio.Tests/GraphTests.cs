@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using GalvoVio;
+using GalvoVio.Brilato;
 using OscillNamespace_MultyLine;
 using Xunit;
 using Analyser = GalvoVio.RawDataAnalyser.RawDataAnalyser;
@@ -110,6 +111,25 @@ namespace GalvoVio.Tests
                     }
                 }
             }
+        }
+
+        // Job 12: more points on the graph once the history has wrapped keeps the samples in
+        // order, and the next sample goes after the newest.
+        [Fact]
+        public void History_GrowingAfterWrap_KeepsSamplesOldestFirst()
+        {
+            BrilatoDevice_HistoryParams_DataPointArray history = new BrilatoDevice_HistoryParams_DataPointArray(null);
+            BrilatoDevice_HistoryParams_DataPoint point = new BrilatoDevice_HistoryParams_DataPoint(null);
+            for (int i = 0; i <= 103; i++)
+            {
+                if (i == 103)
+                    history.Alloc(200);
+                point.KnownParams[1].Value = i;
+                history.Add(point);
+            }
+            Assert.Equal(101, history.GetCount());
+            for (int i = 0; i < 101; i++)
+                Assert.Equal(i + 3, history.GetAt(i).KnownParams[1].Value);
         }
 
         /// <summary>
