@@ -104,7 +104,7 @@ namespace GalvoVio
                 CheckUseF1.ToolTip = CommonNamespace.StringProvider.GetString("BrilatoDevice_DiagnosticsNamur_Tooltip_F1");
                 CheckUseF1.IsChecked = checkUseF1En;
 
-                CheckUseF2.IsEnabled = ((_descr.Flags & BrilatoDevice_Diagnostics.F1_NAMURFLAG) != 0);
+                CheckUseF2.IsEnabled = ((_descr.Flags & BrilatoDevice_Diagnostics.F2_NAMURFLAG) != 0);
                 CheckUseF2.ToolTip = CommonNamespace.StringProvider.GetString("BrilatoDevice_DiagnosticsNamur_Tooltip_F2");
                 CheckUseF2.IsChecked = checkUseF2En;
 
