@@ -268,6 +268,7 @@ namespace GalvoVio.DB
             this.m_bLocation = false;
             this.m_bComment = false;
             this.m_bProduced = false;
+            this.m_bChannelType = false;
             this.m_bTempClass = false;
             this.m_bPMax = false;
             this.m_bProtection = false;
