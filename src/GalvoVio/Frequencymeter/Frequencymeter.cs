@@ -456,6 +456,8 @@ namespace GalvoVio.Frequencymeter
                         if (!ok)
                             break;
                     }
+                    if (!ok)
+                        break;
 
 
                 }
@@ -467,7 +469,7 @@ namespace GalvoVio.Frequencymeter
             ResetCalc();
 
 
-            // ok is overwritten per channel, so it reflects only the last configured channel. With
+            // ok is true only when every configured channel completed its sequence. With
             // no configured channel it stays false.
             _isConnected = ok;
 
@@ -1099,7 +1101,7 @@ namespace GalvoVio.Frequencymeter
                                     // For example, 50 pulses over 10000 timer units give 50 * 2 *
                                     // 10000 / 10000 = 100. With weight 1.0 the flow is 100 * 1.0 *
                                     // 3.6 = 360.
-                                    _frequency = (float)((double)(dcounter * 2 * 10000) / dtimer); ///   - freq
+                                    _frequency = (float)(((double)dcounter * 2 * 10000) / dtimer); ///   - freq
                                     _flow = (float)(_frequency * _impulseweight * 3.6);//m3/h
                                 }
                                 else if (dtimer == 0 && dcounter == 0)
