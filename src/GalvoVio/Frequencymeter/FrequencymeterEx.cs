@@ -112,6 +112,7 @@ namespace GalvoVio.Frequencymeter
             if (_thread != null)
                 StopThread();
 
+            _quit = false;
             if ((_thread = new Thread(new ThreadStart(ThreadProcess))) != null)
             {
                 _thread.Start();
@@ -237,7 +238,7 @@ namespace GalvoVio.Frequencymeter
                     connectCmd = _connectCmd;
                 }
 
-                exchangeEn = false;
+                exchangeEn = true;
                 if (connectCmd && exchangeEn)
                 {
                     // Установление соединения
