@@ -405,6 +405,7 @@ namespace GalvoVio {
 
         private MonitorWindow _monitorWindow;
         private StreamWriter _logFile;
+        private bool _logWriteErrorActive;
         private BitmapImage _greenLamp;
         private BitmapImage _whiteLamp;
         private BitmapImage _toolbarConnectImage;
@@ -1086,7 +1087,16 @@ namespace GalvoVio {
                     _logFile.Flush();
                 }
             } catch( Exception e ) {
-                ShowExceptionMessageBox( e.Message );
+                // Showing the error logs it again through this method; a second failure while
+                // that is in progress is not reported again.
+                if ( !_logWriteErrorActive ) {
+                    _logWriteErrorActive = true;
+                    try {
+                        ShowExceptionMessageBox( e.Message );
+                    } finally {
+                        _logWriteErrorActive = false;
+                    }
+                }
             }
         }
 
