@@ -31,6 +31,9 @@ namespace GalvoVio {
       }
 
       InitializeComponent();
+      for (int a = 0; a < _serials.Count; a++) {
+        listBoxSerials.Items.Add(_serials[a]);
+      }
 
       _timer = new DispatcherTimer();
       _timer.Tick += new EventHandler(_timer_Tick);
@@ -41,6 +44,8 @@ namespace GalvoVio {
     private void buttonOk_Click(object sender, RoutedEventArgs e) {
       // OK closes the dialog only when at least one serial is listed. Cancel closes through
       // IsCancel.
+      _timer.Stop();
+      OnEditSerial();
       if (_serials.Count > 0) {
         this.DialogResult = true;
       }
