@@ -604,6 +604,7 @@ namespace GalvoVio
                             {
                                 case BrilatoDevice_Version.tDeviceType.BRILATO_SV:
                                 case BrilatoDevice_Version.tDeviceType.BRILATO_M:
+                                case BrilatoDevice_Version.tDeviceType.BRILATO_T3:
                                     break;
                                 default:
                                     continue;
@@ -946,7 +947,11 @@ namespace GalvoVio
                 else
                 if (param.Addr == status_register.Addr)
                 {
-                    status = UInt16.Parse(param.Value);
+                    try
+                    {
+                        status = UInt16.Parse(param.Value);
+                    }
+                    catch (Exception) { }
                     // Bit 0 of the status register tells whether an RTC is present. For example,
                     // status 0x0001 or 0x0003 gives true, and 0x0006 gives false. Without it, the
                     // RTC parameters are dropped in FillAllParamsList.
@@ -1129,8 +1134,8 @@ namespace GalvoVio
                 // Every row must carry one.
                 lvitem.Tag = param;
 
-                // Read-only rows start unticked and are drawn grey italic. All other rows start
-                // ticked, including rows with no descriptor.
+                // Read-only rows start unticked and are drawn grey italic. Rows with no descriptor
+                // start unticked; all other rows start ticked.
                 if (descr != null && descr.Access == BrilatoDevice_ParamsDescr.Param.tAccess.readonlyaccess)
                 {
                     lvitem.Checked = false;
@@ -1139,7 +1144,7 @@ namespace GalvoVio
                 }
                 else
                 {
-                    lvitem.Checked = true;
+                    lvitem.Checked = descr != null;
                     lvitem.Font = _listFontNormal;
                     lvitem.ForeColor = System.Drawing.Color.DarkBlue;
                 }
