@@ -619,6 +619,9 @@ namespace GalvoVio
                 // 45, the output is held at 20 mA, the measured value goes out with 46, and
                 // finally 0 releases the fixed output. The user measures while the output is held,
                 // so each 40 step must come directly before its 45 or 46 step.
+                bool outputFixed = false;
+                try
+                {
                 for (i = 0; i < 5; i++)
                 {
                     switch(i)
@@ -634,8 +637,8 @@ namespace GalvoVio
                             // type makes the unboxing cast below throw.
                             if ((buff = _mainWnd.RequestUserInput("Введите значение изм.тока", "Ток, мА", current)) == null)
                             {
-                                // Cancelling ends the whole sequence, so no later step is sent,
-                                // including the one that sends 0.
+                                // Cancelling ends the whole sequence, so no later step is sent.
+                                // The fixed output is then released in the finally block below.
                                 throw new Exception("Отказ от калибровки!");
                             }
                             current = (float)buff;
@@ -659,6 +662,10 @@ namespace GalvoVio
                     }
 
                     output = CalibrationCommand(cmd, current, uniqueCode);
+                    if (cmd == 40)
+                    {
+                        outputFixed = true;
+                    }
 
                     
                     // Each calibration step follows the same retry rule as the ID request.
@@ -691,7 +698,28 @@ namespace GalvoVio
                             throw new Exception("Не удалось выполнить команду калибровки!");
                         }
                     }
+                    if (cmd == 40 && current == 0)
+                    {
+                        outputFixed = false;
+                    }
 
+                }
+                }
+                finally
+                {
+                    if (outputFixed)
+                    {
+                        try
+                        {
+                            output = CalibrationCommand(40, 0, uniqueCode);
+                            _commPort.WriteData(output, 0, output.Length);
+                            nBytesRead = 0;
+                            ReadAnyData(_commPort, inputBuffer, ref nBytesRead);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                 }
 
                 _mainWnd.MyMessageBox("Калибровка завершена успешно!", "Калибровка", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -792,9 +820,9 @@ namespace GalvoVio
                     return false;
                 }
 
-                // The reply must carry 6 and 128 in its first two bytes. A reply with any other
-                // address byte is rejected here.
-                if (inputBuffer[pos] != 6 || inputBuffer[pos + 1] != 128)
+                // The reply must carry 6 and 128 plus the loop address in its first two bytes. A
+                // reply with any other address byte is rejected here.
+                if (inputBuffer[pos] != 6 || inputBuffer[pos + 1] != (byte)(128 + _settings.HartAddr))
                 {
                     iLogger.OnInformation(
                     ILoggerDescription.ExceptionSource.CommunicationChannel,
