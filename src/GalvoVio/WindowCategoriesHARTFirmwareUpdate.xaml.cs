@@ -1051,12 +1051,13 @@ namespace GalvoVio
                 // of 212 (9 × 204 + 212 = 2048). A 5000-byte file holds 5000 / 2048 = 2 full
                 // blocks, so this gives 20 frames.
                 quantity8kChunks = (ushort)(((fileSize / 2048) * 10));
-                // The tail shorter than 2048 bytes goes out in 204-byte frames, rounded up. For
+                // The tail shorter than 2048 bytes goes out in 204-byte frames, rounded up, but in
+                // no more than ten frames, since the tenth carries up to 212 bytes. For
                 // the 5000-byte file the tail is 904 = 4 × 204 + 88, so 5 more frames are added
                 // and quantity is 25. An empty file gives 0 frames, so only the greeting and the
                 // farewell are sent.
                 quantityBytesLeft = (ushort)((fileSize % 2048));
-                quantity = (ushort)(quantity8kChunks + (quantityBytesLeft / 204 + (quantityBytesLeft % 204 == 0 ? 0 : 1)));
+                quantity = (ushort)(quantity8kChunks + Math.Min(quantityBytesLeft / 204 + (quantityBytesLeft % 204 == 0 ? 0 : 1), 10));
 
                 // Открытие файла
                 using (BinaryReader qaq = new BinaryReader(File.Open(_settings.FilePath, FileMode.Open, FileAccess.Read)))
@@ -1096,7 +1097,7 @@ namespace GalvoVio
                                 }
                                 else
                                 {
-                                    quantity204ByteChunks = (byte)(lenToRead / 204 + (lenToRead % 204 == 0 ? 0 : 1));
+                                    quantity204ByteChunks = (byte)Math.Min(lenToRead / 204 + (lenToRead % 204 == 0 ? 0 : 1), 10);
                                 }
                                 chunkNum = 1;
                             }
@@ -1454,7 +1455,7 @@ namespace GalvoVio
                 {
                     return false;
                 }
-                if (inputBuffer[offset] != 0x06 || inputBuffer[offset + 1] != 0x80)
+                if (inputBuffer[offset] != 0x06 || inputBuffer[offset + 1] != (byte)(0x80 + _settings.HartAddr))
                 {
                     logger.OnInformation(ILoggerDescription.ExceptionSource.CommunicationChannel, string.Format("{0} 0/1", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_ByteMismatch")));
                     return false;
