@@ -1193,7 +1193,7 @@ namespace GalvoVio
 
         /// <summary>
         /// Writes the current _settings into the latest record of each listed serial, in list
-        /// order. Returns false when there is no connection delegate, on an exception, on a failed
+        /// order. Returns false when there is no connection delegate or connection, on an exception, on a failed
         /// write, or when the user stops after a missing record.
         /// </summary>
         private bool UpdateDataInDataBase()
@@ -1264,6 +1264,10 @@ namespace GalvoVio
                             }
                         }
                     }
+                }
+                else
+                {
+                    bRet = false;
                 }
             }
             catch (Exception exception)
@@ -1342,13 +1346,13 @@ namespace GalvoVio
             serv = rec.m_service;
             if (_settings.bJoining)
             {
-                // Clears only bits 1 and 2 (mask 0xFFFFFFF9 is ~0x6) and keeps every other bit of
-                // the stored type. Example: ch 0x17 with Joining 1 gives 0x17 & ~0x6 = 0x11, then
-                // | 0x4 = 0x15.
-                ch = ch & 0xFFFFFFF9;
-                // A Joining value outside 0 to 6 matches no case, so bits 1 and 2 stay cleared and
+                // Clears bits 1 to 5 (mask 0xFFFFFFC1 is ~0x3E) and keeps every other bit of
+                // the stored type. Example: ch 0x17 with Joining 1 gives 0x17 & ~0x3E = 0x01, then
+                // | 0x4 = 0x05.
+                ch = ch & 0xFFFFFFC1;
+                // A Joining value outside 0 to 6 matches no case, so bits 1 to 5 stay cleared and
                 // nothing is added. The patterns 0x0A, 0x2A, 0x22 and 0x32 also set bits 3 to 5,
-                // which the mask above leaves as they were in the record.
+                // which the mask above has cleared first.
                 switch (_settings.Joining)
                 {
                     case 0: break;
