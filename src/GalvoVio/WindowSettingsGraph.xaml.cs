@@ -342,6 +342,15 @@ namespace GalvoVio
                     if (!subband.Equals(_appSettings.Graph.GraphSettings.SubbandProperties[index]))
                     {
                         _appSettings.Graph.GraphSettings.SubbandProperties[index].CopyFrom(subband);
+
+                        // The inline control of the same subband is refreshed so that OK does not
+                        // write its older copy back.
+                        Controls.GraphSubbandProperties inline = (index == (int)SubbandNumber.LEFT) ? _leftGraphSubband : _rightGraphSubband;
+                        if (inline != null)
+                        {
+                            inline.Data.CopyFrom(subband);
+                            inline.Init();
+                        }
                     }
                 }
             }
