@@ -84,7 +84,7 @@ namespace ProtocolNamespace {
         /// A rejected index yields 0xff instead of throwing.
         /// </summary>
         public byte GetCode(int index) {
-            if (index > 0 && index < _code.Count)
+            if (index >= 0 && index < _code.Count)
                 return _code[index];
             else
                 return (byte)0xff;
@@ -93,7 +93,7 @@ namespace ProtocolNamespace {
         /// A rejected index yields an empty string instead of throwing.
         /// </summary>
         public string GetStr(int index) {
-            if (index > 0 && index < _str.Count)
+            if (index >= 0 && index < _str.Count)
                 return _str[index];
             else
                 return "";
