@@ -284,8 +284,8 @@ namespace GalvoVio
             // BitConverter reads in host byte order, which is little-endian on the x86/x64
             // machines .NET Framework runs on. That matches the low-byte-first order InsertCrc
             // writes.
-            ushort qaq = BitConverter.ToUInt16(buffer, length-2);
-            return crc == qaq;
+            ushort receivedCrc = BitConverter.ToUInt16(buffer, length-2);
+            return crc == receivedCrc;
         }
 
         /// <summary>
@@ -1026,15 +1026,15 @@ namespace GalvoVio
             int i;
             string fileName = _settings.FilePath;
             long fileSize, totalSize = 0;
-            ushort quantity;
-            ushort quantity8kChunks;
+            ushort totalFrames;
+            ushort fullBlockFrames;
             ushort quantityBytesLeft;
-            byte quantity204ByteChunks = 0;
+            byte framesInBlock = 0;
 
             // Sized for the larger of the two frame payloads, which is 212 bytes.
             byte[] buffer = new byte[(204 > 212 ? 204 : 212)];
             int lenToRead;
-            ushort quantity32ByteChunks = 0;
+            ushort frameNumber = 0;
             byte chunkNum = 0;
 
             logger = _interParameters.MainManager;
@@ -1045,22 +1045,22 @@ namespace GalvoVio
             {
                 // Расчет размера блока
                 quantityBytesLeft = 0;
-                quantity8kChunks = 0;
+                fullBlockFrames = 0;
                 totalSize = fileSize = new FileInfo(fileName).Length;
                 // Each full 2048-byte block goes out as ten frames: nine of 204 bytes and a tenth
                 // of 212 (9 × 204 + 212 = 2048). A 5000-byte file holds 5000 / 2048 = 2 full
                 // blocks, so this gives 20 frames.
-                quantity8kChunks = (ushort)(((fileSize / 2048) * 10));
+                fullBlockFrames = (ushort)(((fileSize / 2048) * 10));
                 // The tail shorter than 2048 bytes goes out in 204-byte frames, rounded up, but in
                 // no more than ten frames, since the tenth carries up to 212 bytes. For
                 // the 5000-byte file the tail is 904 = 4 × 204 + 88, so 5 more frames are added
-                // and quantity is 25. An empty file gives 0 frames, so only the greeting and the
+                // and totalFrames is 25. An empty file gives 0 frames, so only the greeting and the
                 // farewell are sent.
                 quantityBytesLeft = (ushort)((fileSize % 2048));
-                quantity = (ushort)(quantity8kChunks + Math.Min(quantityBytesLeft / 204 + (quantityBytesLeft % 204 == 0 ? 0 : 1), 10));
+                totalFrames = (ushort)(fullBlockFrames + Math.Min(quantityBytesLeft / 204 + (quantityBytesLeft % 204 == 0 ? 0 : 1), 10));
 
                 // Открытие файла
-                using (BinaryReader qaq = new BinaryReader(File.Open(_settings.FilePath, FileMode.Open, FileAccess.Read)))
+                using (BinaryReader reader = new BinaryReader(File.Open(_settings.FilePath, FileMode.Open, FileAccess.Read)))
                 {
                     // HART frames address the device by its unique ID, so the ID is read before
                     // the greeting. The greeting then announces the total frame count. It sits
@@ -1071,7 +1071,7 @@ namespace GalvoVio
                     }
 
                     // Греющая посылка
-                    WriteSectionNumber((ushort)quantity, tOperation.Greeting, true);
+                    WriteSectionNumber((ushort)totalFrames, tOperation.Greeting, true);
 
                     // Фрагментированный перенос файла
                     try
@@ -1079,12 +1079,12 @@ namespace GalvoVio
                         // This is the running frame number across the whole file, starting at 1
                         // and sent as totalNumber. The device echoes it, and
                         // AnalyseRequest_WriteFirmwareData rejects a reply that does not match.
-                        quantity32ByteChunks = 1;
-                        for (i = 0; i < (int)quantity; i++)
+                        frameNumber = 1;
+                        for (i = 0; i < (int)totalFrames; i++)
                         {
                             // Progress is taken before frame i is sent. With 25 frames, i = 5
                             // shows 20%.
-                            OnProcessStatus(tStatus.UploadExecuting, (float)i / (float)quantity * 100.0f);
+                            OnProcessStatus(tStatus.UploadExecuting, (float)i / (float)totalFrames * 100.0f);
                             // At the first frame of each block, work out how many frames this
                             // block has. That count goes out as outOf in every frame of the block,
                             // and chunkNum starts again at 1. For the 904-byte tail above it is 5.
@@ -1093,11 +1093,11 @@ namespace GalvoVio
                                 lenToRead = ((fileSize >= 0x800) ? (0x800) : (int)(fileSize));
                                 if (lenToRead == 0x800)
                                 {
-                                    quantity204ByteChunks = 10;
+                                    framesInBlock = 10;
                                 }
                                 else
                                 {
-                                    quantity204ByteChunks = (byte)Math.Min(lenToRead / 204 + (lenToRead % 204 == 0 ? 0 : 1), 10);
+                                    framesInBlock = (byte)Math.Min(lenToRead / 204 + (lenToRead % 204 == 0 ? 0 : 1), 10);
                                 }
                                 chunkNum = 1;
                             }
@@ -1109,10 +1109,10 @@ namespace GalvoVio
                             {
                                 lenToRead = (int)fileSize;
                             }
-                            qaq.Read(buffer, 0, lenToRead);
-                            WriteFirmwareData(buffer, 0, lenToRead, (ushort)quantity32ByteChunks, chunkNum, quantity204ByteChunks);
+                            reader.Read(buffer, 0, lenToRead);
+                            WriteFirmwareData(buffer, 0, lenToRead, (ushort)frameNumber, chunkNum, framesInBlock);
                             fileSize -= lenToRead;
-                            quantity32ByteChunks ++;
+                            frameNumber ++;
                             chunkNum++;
 
                             // A stop seen here ends the loop after the frame just acknowledged.
@@ -1913,22 +1913,22 @@ namespace GalvoVio
                 {
                     if (this.Dispatcher.CheckAccess())
                     {
-                        string strOped = "";
+                        string strStatus = "";
 
                         switch (status)
                         {
-                            case tStatus.UploadExecuting: strOped = string.Format("{0} {1}%", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadExecuting"), FloatFormatter.Set(proc, "F1")); break;
-                            case tStatus.UploadCompleted: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadCompleted")); break;
-                            case tStatus.UploadFailed: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadFailed")); break;
-                            case tStatus.UpdateExecuting: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateExecuting")); break;
-                            case tStatus.UpdateCompleted: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateCompleted")); break;
-                            case tStatus.UpdateFailed: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateFailed")); break;
-                            case tStatus.Cancelled: strOped = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadCancelled")); break;
+                            case tStatus.UploadExecuting: strStatus = string.Format("{0} {1}%", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadExecuting"), FloatFormatter.Set(proc, "F1")); break;
+                            case tStatus.UploadCompleted: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadCompleted")); break;
+                            case tStatus.UploadFailed: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadFailed")); break;
+                            case tStatus.UpdateExecuting: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateExecuting")); break;
+                            case tStatus.UpdateCompleted: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateCompleted")); break;
+                            case tStatus.UpdateFailed: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUpdateFailed")); break;
+                            case tStatus.Cancelled: strStatus = string.Format("{0}", StringProvider.GetString("WindowCategoriesHARTFirmwareUpdate_FirmwareUploadCancelled")); break;
                             case tStatus.Idle:
-                            default: strOped = ""; proc = 0.0f; break;
+                            default: strStatus = ""; proc = 0.0f; break;
                         }
                         progressBar.Value = (double)proc;
-                        statusText.Content = strOped;
+                        statusText.Content = strStatus;
                     }
                     else
                     {
