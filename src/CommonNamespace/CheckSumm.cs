@@ -87,7 +87,7 @@ namespace CommonNamespace
             // appended low byte first, the register always ends at 0xDEBB20E3.
             UInt64 Index;
 
-            UInt64 CRC = (UInt64)CRC32_Pre;
+            UInt64 CRC = CRC32_Pre;
 
             for (Index = 0; Index < len; Index++)
             {
@@ -137,7 +137,7 @@ namespace CommonNamespace
             // leaves 0xF0B8.
             UInt64 Index;
 
-            UInt16 CRC = (UInt16)CRC16_Pre;
+            UInt16 CRC = CRC16_Pre;
 
             for (Index = 0; Index < len; Index++)
             {

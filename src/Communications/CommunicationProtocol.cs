@@ -321,7 +321,7 @@ namespace Communications
                             {
                                 _buf.TxBuffer[_buf.TxLength] = MARKER_PPP_REPLACE;
                                 _buf.TxLength += 1;
-                                _buf.TxBuffer[_buf.TxLength] = (byte)((byte)bufPar.TxBuffer[i] ^ MARKER_PPP_MASK);
+                                _buf.TxBuffer[_buf.TxLength] = (byte)(bufPar.TxBuffer[i] ^ MARKER_PPP_MASK);
                                 _buf.TxLength += 1;
                             }
                             else
@@ -706,7 +706,7 @@ namespace Communications
                         {
                             // The 0x7D is dropped, and the next byte XOR 0x20 restores the
                             // original. i is advanced past that byte.
-                            buffer[nBytesRead] = (byte)((byte)_buf.RxBuffer[idxStart + 1 + i + 1] ^ MARKER_PPP_MASK);
+                            buffer[nBytesRead] = (byte)(_buf.RxBuffer[idxStart + 1 + i + 1] ^ MARKER_PPP_MASK);
                             nBytesRead++;
                             i++;
                         }

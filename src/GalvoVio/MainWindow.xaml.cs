@@ -2031,7 +2031,7 @@ namespace GalvoVio {
             if ( descr.CustomParam != null ) {
                 switch( descr.CustomParam.Type ) {
                     case BrilatoDevice_CustomParam.fValueType.Float: {
-                        result = (float)device.Data.GetFloat( descr.CustomParam.Addr );
+                        result = device.Data.GetFloat( descr.CustomParam.Addr );
                         break;
                     }
                     case BrilatoDevice_CustomParam.fValueType.Double: {
@@ -2524,11 +2524,11 @@ namespace GalvoVio {
                                 break;
 
                             case AppSettings_Calibration.tCalibrationType.Bottom:
-                                data = (float)(appSettings.Calibration.EtalonConstLowerPoint);
+                                data = appSettings.Calibration.EtalonConstLowerPoint;
                                 break;
 
                             case AppSettings_Calibration.tCalibrationType.Top:
-                                data = (float)(appSettings.Calibration.EtalonConstUpperPoint);
+                                data = appSettings.Calibration.EtalonConstUpperPoint;
                                 break;
 
                             default:

@@ -1109,12 +1109,12 @@ namespace GalvoVio
                                         if (limit >= 0)
                                         {
                                             this._minTimeCorrection = (short)((short)limit * -1);
-                                            this._maxTimeCorrection = (short)(short)limit;
+                                            this._maxTimeCorrection = (short)limit;
                                         }
                                         else
                                         {
                                             this._maxTimeCorrection = (short)((short)limit * -1);
-                                            this._minTimeCorrection = (short)(short)limit;
+                                            this._minTimeCorrection = (short)limit;
                                         }
 
                                         // The proposed correction is clamped to the limit. With a
@@ -1689,7 +1689,7 @@ namespace GalvoVio
                                         else
                                             descr = brilatoDevice.Data.GetParam(Brilato.BrilatoDevice_ParamsDescr.Param.tPublicType.MaxFlowFloat);
                                         this._writeDataParams.Params4Write.Add(
-                                            new Brilato.BrilatoDevice.BrilatoDevice_WriteData(descr, (float)defaults.MaxFlow));
+                                            new Brilato.BrilatoDevice.BrilatoDevice_WriteData(descr, defaults.MaxFlow));
                                     }
                                     else
                                     {

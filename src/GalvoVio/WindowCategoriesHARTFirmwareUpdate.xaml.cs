@@ -1032,7 +1032,7 @@ namespace GalvoVio
             byte framesInBlock = 0;
 
             // Sized for the larger of the two frame payloads, which is 212 bytes.
-            byte[] buffer = new byte[(204 > 212 ? 204 : 212)];
+            byte[] buffer = new byte[212];
             int lenToRead;
             ushort frameNumber = 0;
             byte chunkNum = 0;
@@ -1071,7 +1071,7 @@ namespace GalvoVio
                     }
 
                     // Греющая посылка
-                    WriteSectionNumber((ushort)totalFrames, tOperation.Greeting, true);
+                    WriteSectionNumber(totalFrames, tOperation.Greeting, true);
 
                     // Фрагментированный перенос файла
                     try
@@ -1080,7 +1080,7 @@ namespace GalvoVio
                         // and sent as totalNumber. The device echoes it, and
                         // AnalyseRequest_WriteFirmwareData rejects a reply that does not match.
                         frameNumber = 1;
-                        for (i = 0; i < (int)totalFrames; i++)
+                        for (i = 0; i < totalFrames; i++)
                         {
                             // Progress is taken before frame i is sent. With 25 frames, i = 5
                             // shows 20%.
@@ -1110,7 +1110,7 @@ namespace GalvoVio
                                 lenToRead = (int)fileSize;
                             }
                             reader.Read(buffer, 0, lenToRead);
-                            WriteFirmwareData(buffer, 0, lenToRead, (ushort)frameNumber, chunkNum, framesInBlock);
+                            WriteFirmwareData(buffer, 0, lenToRead, frameNumber, chunkNum, framesInBlock);
                             fileSize -= lenToRead;
                             frameNumber ++;
                             chunkNum++;

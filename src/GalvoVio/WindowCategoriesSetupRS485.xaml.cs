@@ -1208,8 +1208,8 @@ namespace GalvoVio
                 errorcode = 0;
                 // Low byte first: 0x1234 becomes { 0x34, 0x12 }. The register count sent is
                 // valBytes.Length / 2 = 1.
-                valBytes[0] = (byte)((UInt16)val & 0x00FF);
-                valBytes[1] = (byte)(((UInt16)val >> 8) & 0x00FF);
+                valBytes[0] = (byte)(val & 0x00FF);
+                valBytes[1] = (byte)((val >> 8) & 0x00FF);
                 byte[] sendBuffer = valBytes;
 
                 if (!_communicationProtocol.Channel.Connected) 

@@ -2025,7 +2025,7 @@ namespace GalvoVio {
 				combo.Items.Clear();
 				for (i = 0; i < 2; i++)
 				{
-					switch ((int)(i))
+					switch (i)
 					{
 						case 0:							str = CommonNamespace.StringProvider.GetString("BrilatoDevice_Lists_OnOff_Off");
 							break;
@@ -2170,7 +2170,7 @@ namespace GalvoVio {
 				    {
     				    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.MaxFlowFloatT3);
     				}
-					_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.MaxFlow));
+					_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.MaxFlow));
 				}
 				else
 				{
@@ -2184,13 +2184,13 @@ namespace GalvoVio {
 			if (_defaultParamsWork.SetKWeight > 0)
 			{
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.ImpulseWeight);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.KWeight));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.KWeight));
 			}
 			// Порог отсечки                                                                                                                
 			if (_defaultParamsWork.SetZone > 0)
 			{
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.CutoffThreshold);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.Zone));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.Zone));
 			}
 			// Закачка                                                                                                                      
 			if (_defaultParamsWork.SetNakachka > 0)
@@ -2214,19 +2214,19 @@ namespace GalvoVio {
 			if (_defaultParamsWork.ResetCalibr > 0)
 			{
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.U1);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.U1));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.U1));
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Q1);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.Q1));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.Q1));
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.U2);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.U2));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.U2));
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Q2);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.Q2));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.Q2));
 			}
 			// Смещение                                                                                                                    
 			if (_defaultParamsWork.SetZero > 0)
 			{
 			    param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.Zero);
-				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.Zero));
+				_writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.Zero));
 			}
 			if (_defaultParamsWork.ResetClass > 0)
 			{
@@ -2249,7 +2249,7 @@ namespace GalvoVio {
 				    if (hasBattery)
 				    {
     			        param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.BatteryCapacityInitial);
-					    _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, (float)_defaultParamsWork.BatCapacity));
+					    _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(param, _defaultParamsWork.BatCapacity));
                     }
 				}
 				if (_defaultParamsWork.SetMeasPeriodBat > 0)
@@ -3316,8 +3316,8 @@ namespace GalvoVio {
 			// impulse weight come from the selected preset, and device-read values are 0.
 			record.m_devtype = (uint)_defaultParamsWork.DevType;
 			record.m_plataid = 0;
-			record.m_flowmax = (float)_defaultParamsWork.MaxFlow;
-			record.m_flowcut = (float)_defaultParamsWork.Zone;
+			record.m_flowmax = _defaultParamsWork.MaxFlow;
+			record.m_flowcut = _defaultParamsWork.Zone;
 			record.m_current = 0;
 			record.m_err = 0;
 			record.m_softverfix = 0;
@@ -3340,7 +3340,7 @@ namespace GalvoVio {
 			record.m_out2type = (ushort)_defaultParamsWork.F2;
 			record.m_cmp1 = 0;
 			record.m_cmp1 = 0;
-			record.m_weightimp = (float)_defaultParamsWork.KWeight;
+			record.m_weightimp = _defaultParamsWork.KWeight;
 			record.m_datetime.Day = 0;	
 			record.m_datetime.Month = 0;
 			record.m_datetime.Year = 0;

@@ -719,7 +719,7 @@ namespace GalvoVio.Brilato
 
                 rslt = ModbusProtocol.WriteModbus_10(_communicationProtocol, protoType, _repeatTout,
                     _repeatCnt, _communicationProtocol.Channel.Buffer, _netAddr, 0x10, addr,
-                    (uint)(data.Length / 2), buffer, (uint)(0), ref errorcode, _extErrors, ref _strLastError, sync);
+                    (uint)(data.Length / 2), buffer, 0, ref errorcode, _extErrors, ref _strLastError, sync);
 
                 if (rslt != ILoggerDescription.TypeError.no_error && rslt == ILoggerDescription.TypeError.timeout_error)
                 {
@@ -1242,7 +1242,7 @@ namespace GalvoVio.Brilato
                     // AdcCodesQueueCnt - 1 = 59.
                     if ((rslt == ILoggerDescription.TypeError.no_error) && (addr.StartAddr == BrilatoDevice.AdcCodesQueueAddr))
                     {
-                        len = (int)Data.GetSInt32((UInt16)BrilatoDevice.AdcCodesQueueAddr);
+                        len = Data.GetSInt32((UInt16)BrilatoDevice.AdcCodesQueueAddr);
 
                         _mainWnd.OnNewRawData(0x7532, Math.Min(len, BrilatoDevice.AdcCodesQueueCnt - 1));
                     }

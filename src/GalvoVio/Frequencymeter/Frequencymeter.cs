@@ -269,7 +269,7 @@ namespace GalvoVio.Frequencymeter
 
             try 
             {
-                _socket.IOControl(unchecked((int)SIO_UDP_CONNRESET), dgram, dno);
+                _socket.IOControl(SIO_UDP_CONNRESET, dgram, dno);
             }
             catch (Exception e)
             {
@@ -594,7 +594,7 @@ namespace GalvoVio.Frequencymeter
 
                     // For example, setting RUN gives 16 + 1 = 17. The 2-byte mask value follows in
                     // machine byte order.
-                    _outBuffer[3] = (byte)((byte)val4 + (byte)((MaskType)maskType));
+                    _outBuffer[3] = (byte)(val4 + (byte)maskType);
                     NotifyInformation(string.Format("{0}: {1} (value={2}, {3})", ipstr, StringProvider.GetString("Frequencymeter_WriteMask"), maskVal.ToString("X4"), maskType.ToString()));
 
                     _outLength = 4;

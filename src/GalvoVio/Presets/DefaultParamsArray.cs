@@ -146,14 +146,14 @@ namespace GalvoVio.Presets
                                                 break;
                                             case 3:
                                                 str = str.Replace(",", separator);
-                                                dp.Du = (float)float.Parse(str);
+                                                dp.Du = float.Parse(str);
                                                 break;
                                             case 4:
                                                 dp.SetDu = int.Parse(str);
                                                 break;
                                             case 5:
                                                 str = str.Replace(",", separator);
-                                                dp.MaxFlow = (float)float.Parse(str);
+                                                dp.MaxFlow = float.Parse(str);
                                                 break;
                                             case 6:
                                                 dp.SetMaxFlow = int.Parse(str);
@@ -163,14 +163,14 @@ namespace GalvoVio.Presets
                                                 break;
                                             case 8:
                                                 str = str.Replace(",", separator);
-                                                dp.KWeight = (float)float.Parse(str);
+                                                dp.KWeight = float.Parse(str);
                                                 break;
                                             case 9:
                                                 dp.SetKWeight = int.Parse(str);
                                                 break;
                                             case 10:
                                                 str = str.Replace(",", separator);
-                                                dp.Zone = (float)float.Parse(str);
+                                                dp.Zone = float.Parse(str);
                                                 break;
                                             case 11:
                                                 dp.SetZone = int.Parse(str);
@@ -195,26 +195,26 @@ namespace GalvoVio.Presets
                                                 break;
                                             case 18:
                                                 str = str.Replace(",", separator);
-                                                dp.U1 = (float)float.Parse(str);
+                                                dp.U1 = float.Parse(str);
                                                 break;
                                             case 19:
                                                 str = str.Replace(",", separator);
-                                                dp.Q1 = (float)float.Parse(str);
+                                                dp.Q1 = float.Parse(str);
                                                 break;
                                             case 20:
                                                 str = str.Replace(",", separator);
-                                                dp.U2 = (float)float.Parse(str);
+                                                dp.U2 = float.Parse(str);
                                                 break;
                                             case 21:
                                                 str = str.Replace(",", separator);
-                                                dp.Q2 = (float)float.Parse(str);
+                                                dp.Q2 = float.Parse(str);
                                                 break;
                                             case 22:
                                                 dp.ResetCalibr = int.Parse(str);
                                                 break;
                                             case 23:
                                                 str = str.Replace(",", separator);
-                                                dp.Zero = (float)float.Parse(str);
+                                                dp.Zero = float.Parse(str);
                                                 break;
                                             case 24:
                                                 dp.SetZero = int.Parse(str);
@@ -227,14 +227,14 @@ namespace GalvoVio.Presets
                                                 break;
                                             case 27:
                                                 str = str.Replace(",", separator);
-                                                dp.BatCapacity = (float)float.Parse(str);
+                                                dp.BatCapacity = float.Parse(str);
                                                 break;
                                             case 28:
                                                 dp.SetBatCapacity = int.Parse(str);
                                                 break;
                                             case 29:
                                                 str = str.Replace(",", separator);
-                                                dp.Divider = (float)float.Parse(str);
+                                                dp.Divider = float.Parse(str);
                                                 break;
                                             case 30:
                                                 dp.ResetClass = int.Parse(str);

@@ -2793,7 +2793,7 @@ namespace GalvoVio.RawDataAnalyser
                                             // Pass 0 takes B minus A within the old cycle. Pass 1
                                             // pairs the new B with the old A. Each cycle therefore
                                             // yields two sets of 13 outputs.
-                                            curr.dADC = (cntnpe == 0) ? (int)(rdbOld.ADC - rdaOld.ADC) : (int)(rdbNew.ADC - rdaOld.ADC);
+                                            curr.dADC = (cntnpe == 0) ? rdbOld.ADC - rdaOld.ADC : rdbNew.ADC - rdaOld.ADC;
                                             // The E change between cycles is folded in with weight
                                             // +1/3 on pass 0 and -2/3 on pass 1. Example: dADC =
                                             // 500 and dE = 30 give 510 on pass 0 and 480 on pass
