@@ -530,7 +530,7 @@ namespace GalvoVio {
                         return;
                 }
 
-                if (device.Data.Version.SoftwareVersionInt >= 924)
+                if (device.Data.Version.SoftwareVersionInt >= BrilatoDevice_Version.VERSION_INT_3156)
                 {
                     if (device.Data.Version.DeviceType == 5902)
                     {

@@ -659,7 +659,7 @@ namespace GalvoVio
                                         // must change together.
                                         if (this._wndType == tWindowType.UserConfig &&
                                             (brilatoDevice.Data.Version.DeviceType == 5889 || brilatoDevice.Data.Version.DeviceType == 5902) &&
-                                            brilatoDevice.Data.Version.SoftwareVersionInt >= 924 &&
+                                            brilatoDevice.Data.Version.SoftwareVersionInt >= Brilato.BrilatoDevice_Version.VERSION_INT_3156 &&
                                             (brilatoDevice.Data.Version.DeviceType == 5902 ||
                                              brilatoDevice.Data.Version.DeviceType == 5889 && brilatoDevice.Data.IsBrilatoPRO()))
                                             break;
@@ -2334,7 +2334,7 @@ namespace GalvoVio
                                 case 5889:
                                 case 5902:
                                     {
-                                        if (brilatoDevice.Data.Version.SoftwareVersionInt >= 924)
+                                        if (brilatoDevice.Data.Version.SoftwareVersionInt >= Brilato.BrilatoDevice_Version.VERSION_INT_3156)
                                         {
                                             if (deviceType == 5902 ||
                                                 deviceType == 5889 && brilatoDevice.Data.IsBrilatoPRO())
@@ -2765,7 +2765,7 @@ namespace GalvoVio
                             brilatoDevice));
 
                         // The brain coefficients are shown only with brain software 516 or later.
-                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= 516)
+                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= Brilato.BrilatoDevice_Version.VERSION_BRAINBOARD_0204)
                         {
                             this._displayParameters.Add(new WindowCategoriesCommon_Values(
                                 Brilato.BrilatoDevice_ParamsDescr.Param.tPublicType.T3CoefKBrain,
@@ -2905,7 +2905,7 @@ namespace GalvoVio
                                 brilatoDevice));
                         }
 
-                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= 516)
+                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= Brilato.BrilatoDevice_Version.VERSION_BRAINBOARD_0204)
                         {
                             if (hasAssist)
                             {
@@ -3042,7 +3042,7 @@ namespace GalvoVio
                             WindowCategoriesCommon_Values.tSpecialType.Size,
                             brilatoDevice));
 
-                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= 516)
+                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= Brilato.BrilatoDevice_Version.VERSION_BRAINBOARD_0204)
                         {
                             this._displayParameters.Add(new WindowCategoriesCommon_Values(
                                 Brilato.BrilatoDevice_ParamsDescr.Param.tPublicType.T3DumpingFilterBrain,
@@ -3159,7 +3159,7 @@ namespace GalvoVio
                             WindowCategoriesCommon_Values.tSpecialType.Size,
                             brilatoDevice));
 
-                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= 516)
+                        if (brilatoDevice.Data.Version.SoftwareVersionBrain >= Brilato.BrilatoDevice_Version.VERSION_BRAINBOARD_0204)
                         {
                             this._displayParameters.Add(new WindowCategoriesCommon_Values(
                                 Brilato.BrilatoDevice_ParamsDescr.Param.tPublicType.T3DischargeImitationBrain,

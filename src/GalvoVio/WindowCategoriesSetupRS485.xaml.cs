@@ -948,7 +948,7 @@ namespace GalvoVio
 
         private bool Tranaction_Read()
         {
-            ushort addr = 0; //Адрес переменной
+            ushort addr = Addr_NetAddr; //Адрес переменной
             uint regCnt = 5; //Число читаемых переменных
             ILoggerDescription.TypeError error = ILoggerDescription.TypeError.size_error;
 
@@ -965,11 +965,11 @@ namespace GalvoVio
                 // Registers 0..4 arrive at byte offsets 0, 2, 4, 6 and 8. BitConverter uses the
                 // machine's byte order, so this decoding relies on the receive routine leaving
                 // each register in that order.
-                _dataR.NetAddr      = BitConverter.ToUInt16(_data, 0 * 2);
-                _dataR.BaudRate     = BitConverter.ToUInt16(_data, 1 * 2);
-                _dataR.Parity       = BitConverter.ToUInt16(_data, 2 * 2);
-                _dataR.StopBits     = BitConverter.ToUInt16(_data, 3 * 2);
-                _dataR.SWVer        = BitConverter.ToUInt16(_data, 4 * 2);
+                _dataR.NetAddr      = BitConverter.ToUInt16(_data, Addr_NetAddr * 2);
+                _dataR.BaudRate     = BitConverter.ToUInt16(_data, Addr_BaudRate * 2);
+                _dataR.Parity       = BitConverter.ToUInt16(_data, Addr_Parity * 2);
+                _dataR.StopBits     = BitConverter.ToUInt16(_data, Addr_StopBits * 2);
+                _dataR.SWVer        = BitConverter.ToUInt16(_data, Addr_SWVer * 2);
 
                 UpdateReadValues();
             }
@@ -1182,7 +1182,7 @@ namespace GalvoVio
 
                 ILoggerDescription.TypeError typeError = ModbusProtocol.WriteModbus_06(
                          _communicationProtocol, protoType, _repeatTout, _repeatCnt,
-                         _communicationProtocol.Channel.Buffer, _netAddr, 6, addr, val, 0,
+                         _communicationProtocol.Channel.Buffer, _netAddr, ModbusProtocol.FUNCTION_06, addr, val, 0,
                          ref errorcode, _extErrors, ref _strLastError, syncObj);
                 res = typeError;
 
@@ -1219,7 +1219,7 @@ namespace GalvoVio
 
                 ILoggerDescription.TypeError typeError = ModbusProtocol.WriteModbus_10(_communicationProtocol, protoType,
                          _repeatTout, _repeatCnt, _communicationProtocol.Channel.Buffer,
-                         _netAddr, 16, addr, (uint)(valBytes.Length / 2), sendBuffer, 0, 
+                         _netAddr, ModbusProtocol.FUNCTION_10, addr, (uint)(valBytes.Length / 2), sendBuffer, 0, 
                          ref errorcode, _extErrors, ref _strLastError, syncObj);
                 res = typeError;
 

@@ -2435,7 +2435,7 @@ namespace GalvoVio {
 	            _settings.LastDeviceType == 5895 ||
 	            _settings.LastDeviceType == 5902)
 	        {
-	            if (_interParameters.MainManager.BrilatoDevice.Data.Version.SoftwareVersionInt >= 924)
+	            if (_interParameters.MainManager.BrilatoDevice.Data.Version.SoftwareVersionInt >= BrilatoDevice_Version.VERSION_INT_3156)
 	            {
     				param = device.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.PROOption);
     				if (_settings.LastDeviceType == 5889)

@@ -810,7 +810,7 @@ namespace OscillNamespace
                 int newopaque;
                 lock (m_sync)
                 {
-                    newopaque = (int)(value * 255f / 100f);
+                    newopaque = (int)(value * CURRENT_OPAQUE / 100f);
                     if (m_currentOpaque != newopaque)
                     {
                         m_currentOpaque = newopaque;
@@ -839,7 +839,7 @@ namespace OscillNamespace
                 int newopaque;
                 lock (m_sync)
                 {
-                    newopaque = (int)(value * 255f / 100f);
+                    newopaque = (int)(value * CURRENT_OPAQUE / 100f);
                     if (m_notValidOpaque != newopaque)
                     {
                         m_notValidOpaque = newopaque;

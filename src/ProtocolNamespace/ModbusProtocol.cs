@@ -494,7 +494,7 @@ namespace ProtocolNamespace
                 param.netAddr = netAddr;
                 // The function code is fixed here, so this method always sends 0x48 whatever the
                 // caller holds. Reads and writes share one sync object.
-                param.func = 0x48;
+                param.func = FUNCTION_48;
                 param.AddrR = (UInt16)LastAddrR;
                 param.RegsR = ReadRegs;
                 param.AddrW = (UInt16)LastAddrW;
@@ -569,7 +569,7 @@ namespace ProtocolNamespace
             }
 
             param.netAddr = netAddr;
-            param.func = 0x14;
+            param.func = FUNCTION_14;
             param.Fileno = FileNo;
             param.Recno = RecNo;
             // RecLen travels in RegsR. It is sent in the request, and it also sets how many
@@ -664,7 +664,7 @@ namespace ProtocolNamespace
                 bufPar.TxLength = 0;
                 bufPar.TxBuffer[0] = netAddr;
                 /* device address */
-                bufPar.TxBuffer[1] = 0x10;
+                bufPar.TxBuffer[1] = FUNCTION_10;
                 /* function number */
                 bufPar.TxBuffer[2] = (Byte)( AddrW >> 8 );
                 /* address */
@@ -722,7 +722,7 @@ namespace ProtocolNamespace
                 bufPar.TxLength = 0;
                 bufPar.TxBuffer[0] = netAddr;
                 /* device address */
-                bufPar.TxBuffer[1] = 0x06;
+                bufPar.TxBuffer[1] = FUNCTION_06;
                 /* function number */
                 bufPar.TxBuffer[2] = (Byte)( AddrW >> 8 );
                 /* address */
@@ -777,7 +777,7 @@ namespace ProtocolNamespace
                 bufPar.TxLength = 0;
                 bufPar.TxBuffer[0] = netAddr;
                 // device address
-                bufPar.TxBuffer[1] = (Byte)0x48;
+                bufPar.TxBuffer[1] = FUNCTION_48;
                 // function number
                 bufPar.TxBuffer[2] = (Byte)( AddrR >> 8 );
                 // address
@@ -844,7 +844,7 @@ namespace ProtocolNamespace
                 bufPar.TxLength = 0;
                 bufPar.TxBuffer[0] = netAddr;
                 // device address
-                bufPar.TxBuffer[1] = (Byte)0x14;
+                bufPar.TxBuffer[1] = FUNCTION_14;
                 // function number
                 bufPar.TxBuffer[2] = 0x07;
                 // RESV for future using
@@ -1020,9 +1020,9 @@ namespace ProtocolNamespace
                                              GetMethodName(System.Reflection.MethodBase.GetCurrentMethod() ),
                                              strLastError );
                             iRet = CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
-                            // errorcode 0x80 marks a fault found locally, not a code sent by the
-                            // device. It is the same value as error_modbus.
-                            errorcode = 0x80;
+                            // errorcode error_modbus marks a fault found locally, not a code sent
+                            // by the device.
+                            errorcode = error_modbus;
                             return iRet;
                     }
 
@@ -1126,7 +1126,7 @@ namespace ProtocolNamespace
                                                  GetMethodName(System.Reflection.MethodBase.GetCurrentMethod() ),
                                                  strLastError );
                                 iRet = CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
-                                errorcode = 0x80;
+                                errorcode = error_modbus;
                                 return iRet;
                         }
                         // Registers arrive high byte first. Swapping each pair leaves dest low
@@ -1187,7 +1187,7 @@ namespace ProtocolNamespace
                 // An exception reply has bit 0x80 set in the function byte. For 0x48 the code is
                 // in byte 2, or in byte 3 when byte 2 is zero. For every other function it is byte
                 // 2.
-                if ( ( bufPar.RxBuffer[1] & 0x7F ) != 0x48 )
+                if ( ( bufPar.RxBuffer[1] & 0x7F ) != FUNCTION_48 )
                 {
                     errorcode = bufPar.RxBuffer[2];
                 }
@@ -1297,7 +1297,7 @@ namespace ProtocolNamespace
                              ( bufPar.RxBuffer[5] != bufPar.TxBuffer[5] ) )
                         {
                             strLastError = String.Format( "{0} (function 0x{1})", CommonNamespace.StringProvider.GetString( "ModbusLogicError_WrongReplyFormat" ), bufPar.RxBuffer[1].ToString( "X2" ) );
-                            errorcode = 0x80;
+                            errorcode = error_modbus;
                             return CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
                         }
 
@@ -1313,7 +1313,7 @@ namespace ProtocolNamespace
                     break;
                 default:
                     strLastError = String.Format( "{0} (code 0x{1})", CommonNamespace.StringProvider.GetString( "ModbusException_IllegalFunction" ), bufPar.RxBuffer[1].ToString( "X2" ) );
-                    errorcode = 0x80;
+                    errorcode = error_modbus;
                     return CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
             }
 
@@ -1324,7 +1324,7 @@ namespace ProtocolNamespace
                 // Reached only when the reply carries a known function code that differs from the
                 // one sent.
                 strLastError = String.Format( "{0} (function 0x{1})", CommonNamespace.StringProvider.GetString( "ModbusLogicError_UnknownFunctionInReply" ), bufPar.RxBuffer[1].ToString( "X2" ) );
-                errorcode = 0x80;
+                errorcode = error_modbus;
                 return CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
             }
 
@@ -1341,12 +1341,12 @@ namespace ProtocolNamespace
 
             // не правильная длина в ответе
             if ( ( RightAnswerRxLength != bufPar.RxLength ) &&
-                 ( bufPar.RxBuffer[1] != 0x14 )
+                 ( bufPar.RxBuffer[1] != FUNCTION_14 )
             )
             {
                 // 0x14 replies are exempt from this test.
                 strLastError = String.Format( "{0} (received {1}, expected {2})", CommonNamespace.StringProvider.GetString( "ModbusLogicError_WrongNumberOfBytesReceived" ), bufPar.RxLength, RightAnswerRxLength );
-                errorcode = 0x80;
+                errorcode = error_modbus;
                 return CommonNamespace.ILoggerDescription.TypeError.logicerror_error;
             }
 

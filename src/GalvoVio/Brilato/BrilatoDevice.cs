@@ -1185,7 +1185,7 @@ namespace GalvoVio.Brilato
                     addrDiap.Add(new ModbusAddrDiap(0x00AA, 0x00B2));
                     // The block 0x233A..0x2349 (16 registers) is added only from brain software
                     // version 516 on.
-                    if (_data.Version.SoftwareVersionBrain >= 516)
+                    if (_data.Version.SoftwareVersionBrain >= BrilatoDevice_Version.VERSION_BRAINBOARD_0204)
                     {
                         addrDiap.Add(new ModbusAddrDiap(0x233A, 0x2349));
                     }
@@ -1237,14 +1237,13 @@ namespace GalvoVio.Brilato
                         _machineSubState++;
                     }
 
-                    // 0x7532 is AdcCodesQueueAddr + 2 (30000 + 2), where the codes follow the
-                    // 32-bit count held at AdcCodesQueueAddr. The count is clamped to
-                    // AdcCodesQueueCnt - 1 = 59.
+                    // The codes start at AdcCodesQueueAddr + 2, after the 32-bit count held at
+                    // AdcCodesQueueAddr. The count is clamped to AdcCodesQueueCnt - 1 = 59.
                     if ((rslt == ILoggerDescription.TypeError.no_error) && (addr.StartAddr == BrilatoDevice.AdcCodesQueueAddr))
                     {
                         len = Data.GetSInt32((UInt16)BrilatoDevice.AdcCodesQueueAddr);
 
-                        _mainWnd.OnNewRawData(0x7532, Math.Min(len, BrilatoDevice.AdcCodesQueueCnt - 1));
+                        _mainWnd.OnNewRawData(BrilatoDevice.AdcCodesQueueAddr + 2, Math.Min(len, BrilatoDevice.AdcCodesQueueCnt - 1));
                     }
                 }
                 else
@@ -4306,7 +4305,7 @@ namespace GalvoVio.Brilato
         /// </summary>
         public static bool BrilatoRS_HasRTCPassAccess(UInt16 softverInternal)
         {
-            if (softverInternal >= 924)
+            if (softverInternal >= BrilatoDevice_Version.VERSION_INT_3156)
             {
                 return true;
             }

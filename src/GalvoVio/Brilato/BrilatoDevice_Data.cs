@@ -184,7 +184,7 @@ namespace GalvoVio.Brilato
                         // access. T3 gains only button access, on any version.
                         if (devtype != (ushort)BrilatoDevice_Version.tDeviceType.BRILATO_T3)
                         {
-                            if (softver < 780)
+                            if (softver < BrilatoDevice_Version.VERSION_312)
                             {
                                 break;
                             }
@@ -206,7 +206,7 @@ namespace GalvoVio.Brilato
                         }
                         // On 5896/5897, internal version 785 and above requires the password; 784
                         // and below is read-only. Other models keep the stored Access.
-                        if (softverint > 784)
+                        if (softverint > BrilatoDevice_Version.VERSION_INT_316)
                         {
                             param.Access = BrilatoDevice_ParamsDescr.Param.tAccess.passaccess;
                         }
@@ -219,7 +219,7 @@ namespace GalvoVio.Brilato
                 case BrilatoDevice_ParamsDescr.Param.tPublicType.DiagnosticFlags:
                     {
                         // Only internal versions 780..782 inclusive gain button access.
-                        if ((softverint < 780) || (softverint > 782))
+                        if ((softverint < BrilatoDevice_Version.VERSION_INT_312) || (softverint > BrilatoDevice_Version.VERSION_INT_314))
                         {
                             break;
                         }
@@ -262,7 +262,7 @@ namespace GalvoVio.Brilato
                     {
                         // Applies to every model. On T3 the next stage overwrites it with
                         // passaccess.
-                        if (softverint >= 783)
+                        if (softverint >= BrilatoDevice_Version.VERSION_INT_315)
                         {
                             param.Access = BrilatoDevice_ParamsDescr.Param.tAccess.keyaccess;
                         }
@@ -332,7 +332,7 @@ namespace GalvoVio.Brilato
                     {
                         // From internal version 924, 5902 always counts as PRO, while 5889 counts
                         // only when isPro is true.
-                        if (softverint >= 924)
+                        if (softverint >= BrilatoDevice_Version.VERSION_INT_3156)
                         {
                             isBrilatoPro = false;
                             if (devtype == 5902)

@@ -143,8 +143,8 @@ namespace GalvoVio.Frequencymeter
 
             for (int i = 0; i < _channels.Length; ++i)
             {
-                // 0x10 equals MAX_COUNTER_CNT, so GetConnect and ReadCounters skip the channel.
-                int Counter = 0x10;
+                // No counter is chosen yet, so GetConnect and ReadCounters skip the channel.
+                int Counter = FrequencymeterChannel.MAX_COUNTER_CNT;
                 string IPstring = "0.0.0.0";
                 // With deviation 1.0, Init sets the minimum pulse count to (uint)(100 / 1.0 + 0.5)
                 // = 100.

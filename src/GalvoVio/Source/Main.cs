@@ -301,7 +301,7 @@ namespace GalvoVio.Source
                 ushort deviceType = device.Data.Version.DeviceType;
                 if (deviceType == 5889 || deviceType == 5902)
                 {
-                    if (device.Data.Version.SoftwareVersionInt >= 924)
+                    if (device.Data.Version.SoftwareVersionInt >= BrilatoDevice_Version.VERSION_INT_3156)
                     {
                         if (device.Data.Version.DeviceType == 5902)
                         {
