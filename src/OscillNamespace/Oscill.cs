@@ -233,11 +233,11 @@ namespace OscillNamespace
             // drawn at once instead of waiting for the 100 ms batching. Group 1 gets no curve
             // settings here, and its entries are left as created.
             int i, k;
-            int[] fsmArray = new int[] { 0, 5, 10 };
+            int[] curveIndex = new int[] { 0, 5, 10 };
             float[] imitateArray = new float[]{0,1,2,3,4,5,6,7,8,9,10,
                                                 9,8,7,6,5,4,3,2,1};
             PointsData []pointdataarray = new PointsData[2];
-            CurveDataProperties[] propertyarray = new CurveDataProperties[fsmArray.Length];
+            CurveDataProperties[] propertyarray = new CurveDataProperties[curveIndex.Length];
 
             try
             {
@@ -281,14 +281,14 @@ namespace OscillNamespace
 
                 for (i = 0; i < imitateArray.Length; i++)
                 {
-                    for (k = 0; k < fsmArray.Length; k++)
+                    for (k = 0; k < curveIndex.Length; k++)
                     {
                         // A phase index wraps to 0 when it reaches the end of the wave.
-                        if (fsmArray[k] >= imitateArray.Length)
+                        if (curveIndex[k] >= imitateArray.Length)
                         {
-                            fsmArray[k] = 0;
+                            curveIndex[k] = 0;
                         }
-                        pointdataarray[0].GetData(k).Val = imitateArray[(fsmArray[k]++)];
+                        pointdataarray[0].GetData(k).Val = imitateArray[(curveIndex[k]++)];
                     }
                     AddPoint(pointdataarray, true);
                 }

@@ -128,7 +128,7 @@ namespace OscillNamespace_MultyLine {
         private void ImitateFilling() {
             int i, j;
             int[] curveIndex = { 0, 5, 10 };
-            float[] xsinus = {0,1,2,3,4,5,6,7,8,9,10,9,8,7,6,5,4,3,2,1};
+            float[] imitateArray = {0,1,2,3,4,5,6,7,8,9,10,9,8,7,6,5,4,3,2,1};
             PointsData[] values = new PointsData[2];
             CurveDataProperties[] properties = new CurveDataProperties[curveIndex.Length];
             try {
@@ -152,14 +152,14 @@ namespace OscillNamespace_MultyLine {
                     SetCurveProperties(0, i, properties[i]); 
                 }
                 // Set before adding points, because the setter calls Alloc on every group.
-                this.MaxPoints = xsinus.Length * 2; 
+                this.MaxPoints = imitateArray.Length * 2; 
                 SetGroupMinMaxValue(0, 0.0f, 10.0f);
-                for (i = 0; i < xsinus.Length; i++) {
+                for (i = 0; i < imitateArray.Length; i++) {
                     for (j = 0; j < curveIndex.Length; j++) {
-                        if (curveIndex[j] >= xsinus.Length) {
+                        if (curveIndex[j] >= imitateArray.Length) {
                             curveIndex[j] = 0;
                         }
-                        values[0].GetData(j).Val = xsinus[curveIndex[j]++];
+                        values[0].GetData(j).Val = imitateArray[curveIndex[j]++];
                     }
                     // immediate forces each demo sample to be drawn at once instead of waiting in
                     // the queue.
@@ -919,7 +919,7 @@ namespace OscillNamespace_MultyLine {
                     // 1) Повтор предсказанной прорисовки (согласно текущим данным)
                     int avaliblePointsCount = 0;
                     int i; int j; 
-                    int sasdaOffset;
+                    int offset;
                     int startOffset = 0;
                     int startIndex;
                     Graphics g = m_plotdcw.Graphics;
@@ -939,16 +939,16 @@ namespace OscillNamespace_MultyLine {
                     startIndex = m_dataArray[0].GetCount() - avaliblePointsCount;
 
                     for (i = 0; i < avaliblePointsCount; i++) {
-                        sasdaOffset = ShiftGraph(tOffset.OffsetDisable, 0);
+                        offset = ShiftGraph(tOffset.OffsetDisable, 0);
                         // startOffset now holds the distance of sample i from the right edge; the
                         // newest one ends at 0.
-                        startOffset -= sasdaOffset;
+                        startOffset -= offset;
                         for (j = 0; j < m_dataArray.Length; j++) {
                             PointsData prevData = null;
                             if ((startIndex + i) > 0) {
                                 prevData = m_dataArray[j].GetAt(startIndex + i - 1);
                             }
-                            PaintGroupPoint(m_dataArray[j].GetAt(startIndex + i), prevData, m_dataArray[j].GetProperties(), m_dataArray[j].MinValue, m_dataArray[j].MaxValue, m_dataArray[j].RangeValue, sasdaOffset, startOffset);
+                            PaintGroupPoint(m_dataArray[j].GetAt(startIndex + i), prevData, m_dataArray[j].GetProperties(), m_dataArray[j].MinValue, m_dataArray[j].MaxValue, m_dataArray[j].RangeValue, offset, startOffset);
                         }
                     }
 
@@ -1501,43 +1501,42 @@ namespace OscillNamespace_MultyLine {
         private void AlignLegends() {
             int i;
             int startLegend = 0;
-            int barrierX2 = 0;
+            int rowjumpcnt = 0;
             int legendindex = 0;
-            int sizX;
-            int legFirefMinX = 0, legFirefMinY = 0;
-            int legFirefMaxX = 0, legFirefMaxY = 0;
+            int rowoffst;
+            int elemstartx = 0, elemtop = 0;
+            int elemstartjump = 0, elemendjump = 0;
             try {
                 while (startLegend < m_legendRect.Length) {
-                    barrierX2 = 0;
-                    legFirefMinX = 0;
-                    legFirefMinY = 0;
-                    legFirefMaxX = 0;
+                    rowjumpcnt = 0;
+                    elemstartx = 0;
+                    elemtop = 0;
+                    elemstartjump = 0;
                     legendindex = 0;
                     for (i = startLegend; i < m_legendRect.Length; i++) {
                         if ((m_legendRect[i].Width != 0) && (m_legendRect[i].Height != 0)) {
-                            if (legFirefMaxX == 0) {
-                                legFirefMinX = m_legendRect[i].X;
-                                legFirefMinY = m_legendRect[i].Y;
-                                legFirefMaxX++;
+                            if (elemstartjump == 0) {
+                                elemstartx = m_legendRect[i].X;
+                                elemtop = m_legendRect[i].Y;
+                                elemstartjump++;
                             }
-                            if (legFirefMinY == m_legendRect[i].Y) {
-                                // legFirefMaxY holds the right edge of the row so far, not a Y
-                                // value.
-                                legFirefMaxY = m_legendRect[i].X + m_legendRect[i].Width;
+                            if (elemtop == m_legendRect[i].Y) {
+                                // elemendjump holds the right edge of the row so far.
+                                elemendjump = m_legendRect[i].X + m_legendRect[i].Width;
                                 startLegend++;
                                 legendindex++;
                             } else {
-                                barrierX2++;
+                                rowjumpcnt++;
                             }
                         } else {
                             startLegend++;
                             legendindex++;
                         }
-                        if ((barrierX2 > 0) || (i == (m_legendRect.Length - 1))) {
-                            sizX = (m_plotrect.Width - (legFirefMaxY - legFirefMinX)) / 2;
+                        if ((rowjumpcnt > 0) || (i == (m_legendRect.Length - 1))) {
+                            rowoffst = (m_plotrect.Width - (elemendjump - elemstartx)) / 2;
                             for (int ii = 0; ii < legendindex; ii++) {
                                 if ((m_legendRect[startLegend - legendindex + ii].Width != 0) && (m_legendRect[startLegend - legendindex + ii].Height != 0)) {
-                                    m_legendRect[startLegend - legendindex + ii].X += sizX;
+                                    m_legendRect[startLegend - legendindex + ii].X += rowoffst;
                                 }
                             }
                             break;
@@ -1824,80 +1823,80 @@ namespace OscillNamespace_MultyLine {
         private void PaintSprites(Graphics g) {
             try {
                 Sprite sprite = null;
-                Rectangle spr = new Rectangle();
-                Rectangle bse = m_plotrect;
+                Rectangle rect = new Rectangle();
+                Rectangle useRect = m_plotrect;
                 if (m_sprites != null) {
                     for (int i = 0; i < m_sprites.Length; i++) {
                         sprite = m_sprites[i];
                         if ((sprite.m_bmp != null) && (sprite.m_visible)) {
                             Sprite.BaseRect br = sprite.m_baseRect;
                             if (br == Sprite.BaseRect.clientRect) {
-                                bse = m_clientrect;
+                                useRect = m_clientrect;
                             } else {
-                                bse = m_plotrect;
+                                useRect = m_plotrect;
                             }
                             switch (sprite.m_align) {
                                 case Sprite.Align.topLeft: {
-                                    spr.X = bse.X + sprite.m_pos.X;
-                                    spr.Y = bse.Y + sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + sprite.m_pos.X;
+                                    rect.Y = useRect.Y + sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.topRight: {
-                                    spr.X = bse.X + bse.Width - sprite.m_pos.X - 1;
-                                    spr.Y = bse.Y + sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + useRect.Width - sprite.m_pos.X - 1;
+                                    rect.Y = useRect.Y + sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.topMiddle: {
-                                    spr.X = bse.X + bse.Width / 2 - sprite.m_bmp.Width / 2 - 1;
-                                    spr.Y = bse.Y + sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + useRect.Width / 2 - sprite.m_bmp.Width / 2 - 1;
+                                    rect.Y = useRect.Y + sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.bottomLeft: {
-                                    spr.X = bse.X + sprite.m_pos.X;
-                                    spr.Y = bse.Y + bse.Height - sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + sprite.m_pos.X;
+                                    rect.Y = useRect.Y + useRect.Height - sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.bottomRight: {
-                                    spr.X = bse.X + bse.Width - sprite.m_pos.X - 1;
-                                    spr.Y = bse.Y + bse.Height - sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + useRect.Width - sprite.m_pos.X - 1;
+                                    rect.Y = useRect.Y + useRect.Height - sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.bottomMiddle: {
-                                    spr.X = bse.X + bse.Width / 2 - sprite.m_bmp.Width / 2 - 1;
-                                    spr.Y = bse.Y + bse.Height - sprite.m_pos.Y;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + useRect.Width / 2 - sprite.m_bmp.Width / 2 - 1;
+                                    rect.Y = useRect.Y + useRect.Height - sprite.m_pos.Y;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 case Sprite.Align.centerMiddle: {
-                                    spr.X = bse.X + bse.Width / 2 - sprite.m_bmp.Width / 2 - 1;
-                                    spr.Y = bse.Y + bse.Height / 2 - sprite.m_bmp.Height / 2 - 1;
-                                    spr.Width = sprite.m_bmp.Width;
-                                    spr.Height = sprite.m_bmp.Height;
+                                    rect.X = useRect.X + useRect.Width / 2 - sprite.m_bmp.Width / 2 - 1;
+                                    rect.Y = useRect.Y + useRect.Height / 2 - sprite.m_bmp.Height / 2 - 1;
+                                    rect.Width = sprite.m_bmp.Width;
+                                    rect.Height = sprite.m_bmp.Height;
                                     break;
                                 }
                                 default: {
-                                    spr.Width = 0;
-                                    spr.Height = 0;
+                                    rect.Width = 0;
+                                    rect.Height = 0;
                                     break;
                                 }
                             }
                             // The rectangle is stored even when it has zero size, so a sprite with
                             // an unknown alignment is never hit.
-                            m_spritesRect[i] = spr;
-                            if ((spr.Width != 0) && (spr.Height != 0)) {
-                                g.SetClip(bse);
-                                g.DrawImage(sprite.m_bmp, spr);
+                            m_spritesRect[i] = rect;
+                            if ((rect.Width != 0) && (rect.Height != 0)) {
+                                g.SetClip(useRect);
+                                g.DrawImage(sprite.m_bmp, rect);
                                 g.ResetClip();
                             }
                         } else {
