@@ -1159,9 +1159,9 @@ namespace GalvoVio
         {
             if (val.GetType() == typeof(System.Int16))
             {
-                Int16 avv = (Int16)val;
+                Int16 correction = (Int16)val;
 
-                if (avv < this._minTimeCorrection || avv > this._maxTimeCorrection)
+                if (correction < this._minTimeCorrection || correction > this._maxTimeCorrection)
                 {
                     MessageBox.Show(string.Format("{0} {1}÷{2} ({3})",
                         CommonNamespace.StringProvider.GetString("EnteredValueShouldBeInRange"),

@@ -2671,7 +2671,7 @@ namespace GalvoVio {
 		
 		private bool CollectAndCheckParameters(bool write2Device)
 		{
-            uint localuint = 0;
+            uint channelType = 0;
 			string s = "";
 			System.Windows.Controls.ComboBox combo;
 			
@@ -3102,36 +3102,36 @@ namespace GalvoVio {
 			
             if (_manufactureTT || _manufacturePROM)
             {    
-    			localuint = 0;
+    			channelType = 0;
     			// Each joining index maps to a fixed bit pattern in the low six bits of the
     			// channel type. An index outside 0..6 adds no bits.
     			switch (tmpsettings.Joining)
     			{
     				case 0: break;
     				
-    				case 1: localuint |= 0x04; break;
+    				case 1: channelType |= 0x04; break;
     				
-    				case 2:	localuint |= 0x0A;	break;
+    				case 2:	channelType |= 0x0A;	break;
     				
-    				case 3:	localuint |= 0x02;	break;
+    				case 3:	channelType |= 0x02;	break;
     				
-    				case 4:	localuint |= 0x2A;	break;
+    				case 4:	channelType |= 0x2A;	break;
     				
-    				case 5:	localuint |= 0x22;	break;
+    				case 5:	channelType |= 0x22;	break;
     				
-    				case 6:	localuint |= 0x32;	break;
+    				case 6:	channelType |= 0x32;	break;
     			}
     			// Bits 6 and up hold the purpose index, bits 10 and up the magnet-system index,
     			// and bits 24 and up the modification index. These are positions in the database
     			// enum lists, so reordering an enum changes the stored bits. Example: Joining 4,
     			// Purpose 2, MagnetSystem 1, Modification 0 gives 0x2A | 0x80 | 0x400 = 0x4AA. A
     			// purpose index above 15 spills into the magnet-system bits.
-    			localuint |= unchecked((uint)(tmpsettings.Purpose << 6));
-    			localuint |= unchecked((uint)(tmpsettings.MagnetSystem << 10));
-    			localuint |= unchecked((uint)(tmpsettings.Modification << 24));
+    			channelType |= unchecked((uint)(tmpsettings.Purpose << 6));
+    			channelType |= unchecked((uint)(tmpsettings.MagnetSystem << 10));
+    			channelType |= unchecked((uint)(tmpsettings.Modification << 24));
                 
                 {
-                    _channelType = localuint;
+                    _channelType = channelType;
                     _tempClass = (uint)tmpsettings.TempClass;
                     _pmax = (uint)tmpsettings.PMax;
                     _protection = (uint)tmpsettings.Protection;

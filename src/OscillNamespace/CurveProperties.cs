@@ -104,11 +104,11 @@ namespace OscillNamespace
             // value must be a defined member, since Enum.GetName returns null otherwise and
             // GetField(null) throws. Members without a Description show their own name.
             System.Reflection.FieldInfo fi = _enumType.GetField(Enum.GetName(_enumType, value));
-            DescriptionAttribute dna =
+            DescriptionAttribute attribute =
                 (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
-            if (dna != null)
-                return dna.Description;
+            if (attribute != null)
+                return attribute.Description;
             else
                 return value.ToString();
         }
@@ -124,10 +124,10 @@ namespace OscillNamespace
             // throws when neither matches, and also throws when value is null.
             foreach (System.Reflection.FieldInfo fi in _enumType.GetFields())
             {
-                DescriptionAttribute dna =
+                DescriptionAttribute attribute =
                     (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
-                if ((dna != null) && ((string)value == dna.Description))
+                if ((attribute != null) && ((string)value == attribute.Description))
                     return Enum.Parse(_enumType, fi.Name);
             }
             return Enum.Parse(_enumType, (string)value);

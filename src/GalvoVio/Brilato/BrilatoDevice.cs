@@ -3799,12 +3799,12 @@ namespace GalvoVio.Brilato
                 }
             }
 
-            uint mempool = 0;
+            uint span = 0;
 
             i = 0;
             while (i < inAddrDiap2.Count)
             {
-                mempool = 0;
+                span = 0;
                 int start, end;
                 int startAll = -1;
                 int endAll = -1;
@@ -3856,13 +3856,13 @@ namespace GalvoVio.Brilato
                         endAll = end;
                     }
 
-                    mempool = (uint)(endAll - startAll + 1);
+                    span = (uint)(endAll - startAll + 1);
                     i++;
                 }
 
-                // mempool stays 0 when the first range of a pass already fails the span test. That
+                // span stays 0 when the first range of a pass already fails the span test. That
                 // range and every range after it are then left out of the output.
-                if ((mempool == 0) || (startAll == -1))
+                if ((span == 0) || (startAll == -1))
                 {
                     break; 
                 }
@@ -4425,7 +4425,7 @@ namespace GalvoVio.Brilato
             ILogger logger, string messageid, string strName)
         {
             int i;
-            int repeatChecksCruma = 0;
+            int recalcCount = 0;
             byte checksum = 0;
 
             try
@@ -4454,7 +4454,7 @@ namespace GalvoVio.Brilato
                     {
                         // Only the first recalculation is logged, so a long tail of extra bytes
                         // produces a single message.
-                        if (repeatChecksCruma == 0)
+                        if (recalcCount == 0)
                         {
                             NotifyInformation(
                                 StringProvider.GetString(messageid) + ", " + StringProvider.GetString("HartCheckSummRecalcAttempt"), strName, logger);
@@ -4467,7 +4467,7 @@ namespace GalvoVio.Brilato
                         return true;
                     }
 
-                    repeatChecksCruma++;
+                    recalcCount++;
                 }
             }
             catch (Exception ex)

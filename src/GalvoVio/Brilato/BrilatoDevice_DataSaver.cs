@@ -36,7 +36,7 @@ namespace GalvoVio.Brilato
         public static void Save(string path, BrilatoDevice brilatoDevice, ILogger logger)
         {
             int i, j,
-                nlnth = 45;
+                columnWidth = 45;
             string strOut = "",
                    str = "",
                    aux = "";
@@ -68,8 +68,8 @@ namespace GalvoVio.Brilato
                                 if (!strOut.Equals(""))
                                     strOut += " ";
                                 strOut += str;
-                                nlnth = 20;
-                                for (j = str.Length; j < nlnth; j++)
+                                columnWidth = 20;
+                                for (j = str.Length; j < columnWidth; j++)
                                     strOut += " ";
                                 //-----
                                 aux = "";
@@ -103,16 +103,16 @@ namespace GalvoVio.Brilato
                                 if (!strOut.Equals(""))
                                     strOut += " ";
                                 strOut += str;
-                                nlnth = 30;
-                                for (j = str.Length; j < nlnth; j++)
+                                columnWidth = 30;
+                                for (j = str.Length; j < columnWidth; j++)
                                     strOut += " ";
                                 //-----
                                 str = string.Format("{0}=\"{1}\"", FieldNames[2], param.Length.ToString("D3"));
                                 if (!strOut.Equals(""))
                                     strOut += " ";
                                 strOut += str;
-                                nlnth = 30;
-                                for (j = str.Length; j < nlnth; j++)
+                                columnWidth = 30;
+                                for (j = str.Length; j < columnWidth; j++)
                                     strOut += " ";
                                 //-----
                                 aux = "";
@@ -184,8 +184,8 @@ namespace GalvoVio.Brilato
                                 if (!strOut.Equals(""))
                                     strOut += " ";
                                 strOut += str;
-                                nlnth = 40;
-                                for (j = str.Length; j < nlnth; j++)
+                                columnWidth = 40;
+                                for (j = str.Length; j < columnWidth; j++)
                                     strOut += " ";
                                 //-----
                                 str = string.Format("{0}=\"{1}\"", FieldNames[4], BrilatoDevice.GetStrParameterName(param));

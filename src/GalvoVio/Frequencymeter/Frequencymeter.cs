@@ -228,8 +228,8 @@ namespace GalvoVio.Frequencymeter
 
         internal bool OpenSocket()
         {
-            byte[] dgram = new byte[1];
-            byte[] dno = new byte[1];
+            byte[] ioctlIn = new byte[1];
+            byte[] ioctlOut = new byte[1];
 
             // With a zero input byte this ioctl stops Windows from reporting an ICMP
             // port-unreachable as a ConnectionReset. Without it, a later ReceiveFrom would throw
@@ -269,7 +269,7 @@ namespace GalvoVio.Frequencymeter
 
             try 
             {
-                _socket.IOControl(SIO_UDP_CONNRESET, dgram, dno);
+                _socket.IOControl(SIO_UDP_CONNRESET, ioctlIn, ioctlOut);
             }
             catch (Exception e)
             {
@@ -557,8 +557,8 @@ namespace GalvoVio.Frequencymeter
         /// </summary>
         private bool CreateQuery(QueryType query, bool setMask, MaskType maskType, ushort maskVal)
         {
-            uint val1 = 0x754435EE;
-            byte val4;
+            uint rs232EnableCode = 0x754435EE;
+            byte maskFunction;
             string ipaddr = _channels[_channel].IpAddr;
             string ipstr = string.Format("{0}:{1}", ipaddr.ToString(), UDP_PORT.ToString());
 
@@ -574,7 +574,7 @@ namespace GalvoVio.Frequencymeter
                     NotifyInformation(string.Format("{0}: {1}", ipstr, StringProvider.GetString("Frequencymeter_RS232Enable")));
                     _outLength = 4;
                     // Payload of four bytes in machine byte order.
-                    Array.Copy(BitConverter.GetBytes(val1), 0, _outBuffer, _outLength, 4);
+                    Array.Copy(BitConverter.GetBytes(rs232EnableCode), 0, _outBuffer, _outLength, 4);
                     _outLength = _outLength + 4;
                     break;
                 case QueryType.ReadDeviceVersion:
@@ -587,14 +587,14 @@ namespace GalvoVio.Frequencymeter
                     _outLength = 4;
                     break;
                 case QueryType.WriteMaska:
-                    val4 = (byte)(setMask ? Func.SET_MASKA_BIT : Func.RESET_MASKA_BIT);
+                    maskFunction = (byte)(setMask ? Func.SET_MASKA_BIT : Func.RESET_MASKA_BIT);
                     _outBuffer[0] = START_FLAG;
                     _outBuffer[1] = _netNum;
                     _outBuffer[2] = _frameId++;
 
                     // For example, setting RUN gives 16 + 1 = 17. The 2-byte mask value follows in
                     // machine byte order.
-                    _outBuffer[3] = (byte)(val4 + (byte)maskType);
+                    _outBuffer[3] = (byte)(maskFunction + (byte)maskType);
                     NotifyInformation(string.Format("{0}: {1} (value={2}, {3})", ipstr, StringProvider.GetString("Frequencymeter_WriteMask"), maskVal.ToString("X4"), maskType.ToString()));
 
                     _outLength = 4;
@@ -680,9 +680,9 @@ namespace GalvoVio.Frequencymeter
         private bool AnalizeBuffer(byte[] inBuffer, int inlength, byte[] outBuffer, ref int outLength)
         {
             int i;
-            int fAst = 0;
-            int lau = -1;
-            int mau = -1;
+            int frameState = 0;
+            int startIndex = -1;
+            int endIndex = -1;
             int packetlength;
             int retcode = 0;
             ushort CrcCoded;
@@ -700,9 +700,9 @@ namespace GalvoVio.Frequencymeter
                 if (cnext >= inlength)
                     return false;
 
-                fAst = 0;
-                lau = -1;
-                mau = -1;
+                frameState = 0;
+                startIndex = -1;
+                endIndex = -1;
 
                 for (; cnext<inlength; ++cnext)
                 {
@@ -711,14 +711,14 @@ namespace GalvoVio.Frequencymeter
                         // A later START before any END restarts the frame, so the last START
                         // before an END wins.
                         case START_FLAG://0xfd
-                            fAst = 1;
-                            lau = cnext;
+                            frameState = 1;
+                            startIndex = cnext;
                             break;
                         case END_FLAG: //0xfe
-                            if (fAst == 1)
+                            if (frameState == 1)
                             {
-                                fAst = 2;
-                                mau = cnext;
+                                frameState = 2;
+                                endIndex = cnext;
                                 ok = true;
                                 // The next search starts after this END, so several frames in one
                                 // datagram are tried in order.
@@ -733,30 +733,30 @@ namespace GalvoVio.Frequencymeter
                         break;
                 }
 
-                if (fAst == 2)
+                if (frameState == 2)
                 {
-                    if (lau == -1)
+                    if (startIndex == -1)
                         continue;
 
-                    if (mau == -1)
+                    if (endIndex == -1)
                         continue;
 
-                    if (mau <= lau)
+                    if (endIndex <= startIndex)
                         continue;
 
-                    packetlength = mau - lau - 1;
+                    packetlength = endIndex - startIndex - 1;
                     // Frames with fewer than 3 bytes between the flags are skipped.
                     if (packetlength < 3)
                         continue;
 
 
-                    outBuffer[0] = inBuffer[lau];
+                    outBuffer[0] = inBuffer[startIndex];
                     outLength = 1;
                     for (i = 0; i < packetlength; i++)
                     {
-                        if (inBuffer[lau + 1 + i] == REPLACE_FLAG)
+                        if (inBuffer[startIndex + 1 + i] == REPLACE_FLAG)
                         {
-                            switch (inBuffer[lau + 1 + i + 1])
+                            switch (inBuffer[startIndex + 1 + i + 1])
                             {
                                 case 0x02:
                                     outBuffer[outLength] = START_FLAG; //0xfd
@@ -781,11 +781,11 @@ namespace GalvoVio.Frequencymeter
                         }
                         else
                         {
-                            outBuffer[outLength] = inBuffer[lau + 1 + i];
+                            outBuffer[outLength] = inBuffer[startIndex + 1 + i];
                             outLength++;
                         }
                     }
-                    outBuffer[outLength] = inBuffer[mau];
+                    outBuffer[outLength] = inBuffer[endIndex];
                     outLength++;
 
 

@@ -1134,12 +1134,12 @@ namespace GalvoVio.RawDataAnalyser
                 {
                     // The stored value is unclamped. Only the alpha calculation uses the 0.01 s
                     // floor, and Filter checks the stored value.
-                    float tckutl = _timeConstant = value;
-                    if (tckutl < MinTimeConstant) { tckutl = MinTimeConstant; };
+                    float timeConstant = _timeConstant = value;
+                    if (timeConstant < MinTimeConstant) { timeConstant = MinTimeConstant; };
                     // alpha = taps / (timeConstant * 144), clamped to [0.000001, 0.99]. With one
                     // tap, 0.5 s gives 0.0139, 0.1 s gives 0.0694 and 10 s gives 0.000694. The
                     // 0.01 s floor gives 0.694.
-                    _alpha = 1.0f / (tckutl * MeasFrequency) * (float)_taps;
+                    _alpha = 1.0f / (timeConstant * MeasFrequency) * (float)_taps;
                     if (_alpha < 0.000001f) { _alpha = 0.000001f; }
                     if (_alpha > 0.99f) { _alpha = 0.99f; }
                 }
@@ -2742,9 +2742,9 @@ namespace GalvoVio.RawDataAnalyser
                             // Measurments analisys
                             if (_phasesData.Count == _phasesData.Size)
                             {
-                                int cntnpe;
+                                int pass;
                                 {
-                                    for (cntnpe = 0; cntnpe < _phaseCountActive; cntnpe++)
+                                    for (pass = 0; pass < _phaseCountActive; pass++)
                                     {
                                         int invalid = 0;
                                         for (i = 0; i < _phaseMeasurments; i++)
@@ -2764,7 +2764,7 @@ namespace GalvoVio.RawDataAnalyser
                                             // The E, A, B log is written on pass 0 only, so each
                                             // cycle's readings appear once. Its ADC column is new
                                             // A minus new B, the reverse order of dADC.
-                                            if ((cntnpe == 0) && (logFileABPhases != null))
+                                            if ((pass == 0) && (logFileABPhases != null))
                                             {
                                                 if (logFileABPhases.RecCnt == 0)
                                                 {
@@ -2778,7 +2778,7 @@ namespace GalvoVio.RawDataAnalyser
 
                                             }
 
-                                            if (cntnpe == 0)
+                                            if (pass == 0)
                                             {
                                                 _phasesEPhaseData[i] = rdeOld.ADC;
                                             }
@@ -2793,17 +2793,17 @@ namespace GalvoVio.RawDataAnalyser
                                             // Pass 0 takes B minus A within the old cycle. Pass 1
                                             // pairs the new B with the old A. Each cycle therefore
                                             // yields two sets of 13 outputs.
-                                            curr.dADC = (cntnpe == 0) ? rdbOld.ADC - rdaOld.ADC : rdbNew.ADC - rdaOld.ADC;
+                                            curr.dADC = (pass == 0) ? rdbOld.ADC - rdaOld.ADC : rdbNew.ADC - rdaOld.ADC;
                                             // The E change between cycles is folded in with weight
                                             // +1/3 on pass 0 and -2/3 on pass 1. Example: dADC =
                                             // 500 and dE = 30 give 510 on pass 0 and 480 on pass
                                             // 1.
-                                            curr.dADC_corr = (cntnpe == 0) ? curr.dADC + curr.dE * (100.0f / 300.0f) : curr.dADC - curr.dE * (200.0f / 300.0f);
+                                            curr.dADC_corr = (pass == 0) ? curr.dADC + curr.dE * (100.0f / 300.0f) : curr.dADC - curr.dE * (200.0f / 300.0f);
                                             curr.dA = (rdaNew.ADC - rdaOld.ADC);
                                             curr.dA_err = (curr.dA / (float)rdaOld.ADC) * 100.0f;
                                             curr.dB = (rdbNew.ADC - rdbOld.ADC);
                                             curr.dB_err = (curr.dB / (float)rdbOld.ADC) * 100.0f;
-                                            _dAinvalid = (cntnpe == 0) ? (Math.Abs(rdaOld.AngleProc - rdbOld.AngleProc) > 100) : (Math.Abs(rdaNew.AngleProc - rdbOld.AngleProc) > 100);
+                                            _dAinvalid = (pass == 0) ? (Math.Abs(rdaOld.AngleProc - rdbOld.AngleProc) > 100) : (Math.Abs(rdaNew.AngleProc - rdbOld.AngleProc) > 100);
                                             _dAinvalid = false;
                                             _dBinvalid = false;
 
