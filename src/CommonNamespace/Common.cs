@@ -154,48 +154,42 @@ namespace CommonNamespace
         /// </summary>
         static public void UInt16ToBuffer(UInt16 val, byte[] buffer, int offset, ref int len)
                 {
-                    byte[] tempBuff = null;
-                    tempBuff = BitConverter.GetBytes(val);
+                    byte[] tempBuff = BitConverter.GetBytes(val);
                     Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
                     len += tempBuff.Length;
                 }
 
         static public void Int16ToBuffer(Int16 val, byte[] buffer, int offset, ref int len)
         {
-            byte[] tempBuff = null;
-            tempBuff = BitConverter.GetBytes(val);
+            byte[] tempBuff = BitConverter.GetBytes(val);
             Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
             len += tempBuff.Length;
         }
 
         static public void UInt32ToBuffer(UInt32 val, byte[] buffer, int offset, ref int len)
         {
-            byte[] tempBuff = null;
-            tempBuff = BitConverter.GetBytes(val);
+            byte[] tempBuff = BitConverter.GetBytes(val);
             Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
             len += tempBuff.Length;
         }
 
         static public void Int32ToBuffer(Int32 val, byte[] buffer, int offset, ref int len)
         {
-            byte[] tempBuff = null;
-            tempBuff = BitConverter.GetBytes(val);
+            byte[] tempBuff = BitConverter.GetBytes(val);
             Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
             len += tempBuff.Length;
         }
 
         static public void FloatToBuffer(float val, byte[] buffer, int offset, ref int len)
         {
-            byte[] tempBuff = null;
-            tempBuff = BitConverter.GetBytes(val);
+            byte[] tempBuff = BitConverter.GetBytes(val);
             Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
             len += tempBuff.Length;
         }
  
         static public void DoubleToBuffer(double val, byte[] buffer, int offset, ref int len)
         {
-            byte[] tempBuff = null;
-            tempBuff = BitConverter.GetBytes(val);
+            byte[] tempBuff = BitConverter.GetBytes(val);
             Array.Copy(tempBuff, 0, buffer, offset, tempBuff.Length);
             len += tempBuff.Length;
         }

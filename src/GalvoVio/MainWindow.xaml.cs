@@ -2204,8 +2204,7 @@ namespace GalvoVio {
             try {
                 if ( !File.Exists( path ) ) {
                     using( BinaryWriter writer = new BinaryWriter(File.Open(path, FileMode.CreateNew)) ) {
-                        byte[] file = fileBinary;
-                        writer.Write( file, 0, file.Length );
+                        writer.Write( fileBinary, 0, fileBinary.Length );
                         writer.Flush();
                     }
                 }

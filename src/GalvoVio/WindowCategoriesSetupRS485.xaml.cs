@@ -1180,11 +1180,10 @@ namespace GalvoVio
                     return (res = ILoggerDescription.TypeError.commerror_error);
                 }
 
-                ILoggerDescription.TypeError typeError = ModbusProtocol.WriteModbus_06(
+                res = ModbusProtocol.WriteModbus_06(
                          _communicationProtocol, protoType, _repeatTout, _repeatCnt,
                          _communicationProtocol.Channel.Buffer, _netAddr, ModbusProtocol.FUNCTION_06, addr, val, 0,
                          ref errorcode, _extErrors, ref _strLastError, syncObj);
-                res = typeError;
 
                 if ((res != ILoggerDescription.TypeError.no_error) && (res == ILoggerDescription.TypeError.timeout_error))
                 {
@@ -1210,18 +1209,16 @@ namespace GalvoVio
                 // valBytes.Length / 2 = 1.
                 valBytes[0] = (byte)(val & 0x00FF);
                 valBytes[1] = (byte)((val >> 8) & 0x00FF);
-                byte[] sendBuffer = valBytes;
 
                 if (!_communicationProtocol.Channel.Connected) 
                 {
                     return (res = ILoggerDescription.TypeError.commerror_error);
                 }
 
-                ILoggerDescription.TypeError typeError = ModbusProtocol.WriteModbus_10(_communicationProtocol, protoType,
+                res = ModbusProtocol.WriteModbus_10(_communicationProtocol, protoType,
                          _repeatTout, _repeatCnt, _communicationProtocol.Channel.Buffer,
-                         _netAddr, ModbusProtocol.FUNCTION_10, addr, (uint)(valBytes.Length / 2), sendBuffer, 0, 
+                         _netAddr, ModbusProtocol.FUNCTION_10, addr, (uint)(valBytes.Length / 2), valBytes, 0, 
                          ref errorcode, _extErrors, ref _strLastError, syncObj);
-                res = typeError;
 
                 if ((ILoggerDescription.TypeError.no_error != res) && (ILoggerDescription.TypeError.timeout_error == res))
                 {

@@ -1178,8 +1178,7 @@ namespace GalvoVio.Brilato
                         break;
                 }
 
-                UInt16 devicetype2 = _data.Version.DeviceType;
-                if (devicetype2 == 0x170D)
+                if (devicetype == 0x170D)
                 {
                     // T3 Motherboard
                     addrDiap.Add(new ModbusAddrDiap(0x00AA, 0x00B2));
@@ -2930,8 +2929,7 @@ namespace GalvoVio.Brilato
 
         internal static string GetStrDU(ushort val)
         {
-            string str = String.Format("{0}", val);
-            return str;
+            return String.Format("{0}", val);
         }
 
         internal string GetStrDU()

@@ -58,7 +58,6 @@ namespace GalvoVio.Brilato
                 else if (points > m_array.Length)
                 {
                     // Выделить новый пул памяти большей длины
-                    newArray = null;
                     newArray = new BrilatoDevice_HistoryParams_DataPoint[points];
                     if (newArray != null)
                     {

@@ -220,7 +220,7 @@ namespace GalvoVio.Frequencymeter
         private void ThreadProcess()
         {
             AppSettings appSettings = InterParameters.MainWnd.AppSettings;
-            bool connectCmd, exchangeEn;
+            bool connectCmd;
             // exchangeTS starts at tick 0, so the first connected pass reads at once.
             DateTime exchangeTS = new DateTime(0), ts;
             int tout;
@@ -238,8 +238,7 @@ namespace GalvoVio.Frequencymeter
                     connectCmd = _connectCmd;
                 }
 
-                exchangeEn = true;
-                if (connectCmd && exchangeEn)
+                if (connectCmd)
                 {
                     // Установление соединения
                     if (!IsConnected)

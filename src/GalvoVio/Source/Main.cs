@@ -126,8 +126,7 @@ namespace GalvoVio.Source
                                 MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 MainManager.BrilatoDevice.StrUserPassword = "";
-                BrilatoDevice_ParamsDescr.Param prm = null;
-                prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.AccessLevel);
+                BrilatoDevice_ParamsDescr.Param prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.AccessLevel);
                 // _writeDataParams is shared by every method here. Clear drops entries queued
                 // earlier, so the device gets only this one parameter.
                 _writeDataParams.Clear();
@@ -165,8 +164,7 @@ namespace GalvoVio.Source
                 // entry, which equals the first.
                 if (pswd[0].Equals(pswd[1]))
                 {
-                    BrilatoDevice_ParamsDescr.Param prm = null;
-                    prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.UserPassword);
+                    BrilatoDevice_ParamsDescr.Param prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.UserPassword);
                     // The buffer is sized to the parameter, so the ASCII bytes are cut or
                     // zero-padded to fit. For a length of 8, "abc" becomes 61 62 63 00 00 00 00
                     // 00, and a 10-character password keeps its first 8 bytes. ASCII encoding
@@ -203,8 +201,7 @@ namespace GalvoVio.Source
                                 MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 MainManager.BrilatoDevice.StrUserPassword = "";
-                BrilatoDevice_ParamsDescr.Param prm = null;
-                prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.BatteryCapacitySetCmd);
+                BrilatoDevice_ParamsDescr.Param prm = MainManager.BrilatoDevice.Data.GetParam(BrilatoDevice_ParamsDescr.Param.tPublicType.BatteryCapacitySetCmd);
                 _writeDataParams.Clear();
                 // The battery capacity command is sent as the 16-bit value 1.
                 _writeDataParams.Params4Write.Add(new BrilatoDevice.BrilatoDevice_WriteData(prm, (UInt16)1));
