@@ -808,11 +808,13 @@ namespace Communications
 
 
             // bError only ends the loop early. The value returned is the eResult last set by a
-            // command, so Pause and ClearRxBuf leave it unchanged.
+            // command, so Pause and ClearRxBuf leave it unchanged, except that a stop seen by the
+            // loop or a pause returns commerror_error, as a stopped exchange does.
             for (i = 0; i < script._cmdArray.Count; i++)
             {
                 if(_stop)
                 {
+                    eResult = ILoggerDescription.TypeError.commerror_error;
                     bError = true;
                     break;
                 }
@@ -860,6 +862,7 @@ namespace Communications
                         {
                             if(_stop)
                             {
+                                eResult = ILoggerDescription.TypeError.commerror_error;
                                 bError = true;
                                 break;
                             }
