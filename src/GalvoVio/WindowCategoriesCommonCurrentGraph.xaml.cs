@@ -1218,7 +1218,7 @@ namespace GalvoVio
                 {
                     lock (_mainWnd.LastData.Sync)
                     {
-                        adcValue = _mainWnd.LastData.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.ADC].Value;
+                        adcValue = sample.KnownParams[(int)BrilatoDevice_HistoryParams_Regular.tDataSource.ADC].Value;
                     }
 
                     if (!float.IsNaN(adcValue))
