@@ -3339,7 +3339,7 @@ namespace GalvoVio {
 			record.m_out1type = (ushort)_defaultParamsWork.F1;
 			record.m_out2type = (ushort)_defaultParamsWork.F2;
 			record.m_cmp1 = 0;
-			record.m_cmp1 = 0;
+			record.m_cmp2 = 0;
 			record.m_weightimp = _defaultParamsWork.KWeight;
 			record.m_datetime.Day = 0;	
 			record.m_datetime.Month = 0;
