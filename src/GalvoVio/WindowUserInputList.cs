@@ -174,14 +174,15 @@ namespace GalvoVio
         }
 
         /// <summary>
-        /// A selection is required only when both a starting value and a list were given. Otherwise
+        /// A selection is required only when both a starting value and a list were given, and a
+        /// selection made from a list is taken even when the starting value was null. Otherwise
         /// OK closes with Value unchanged, which may be null. Any exception keeps the dialog open.
         /// </summary>
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                if (_value != null && _list != null)
+                if (_list != null && (_value != null || comboBoxValue.SelectedIndex != -1))
                 {
                     if (comboBoxValue.SelectedIndex == -1)
                     {
